@@ -101,15 +101,15 @@ namespace DALTEDOR
                     DALTEDOR.Global.global.Instance.shutdown();
                 }
                 #region UnRegisterMsg
-                // Each filter unregistered here has to mirror a RegisterCommunicationFilter call
-                // in Init. SelectedCameraChangedIndication is unregistered here but never
-                // registered in Init.
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("Server.ConfigurationChangedIndication"));  // External
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("Server.NewEventIndication")); // External
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("Server.NewAlarmIndication"));  // External
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("SmartClient.SelectedViewItemChangedIndication")); // Internal
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("SmartClient.SelectedViewChangedIndication")); // Internal
-                _messageCommunication.UnRegisterCommunicationFilter(new CommunicationIdFilter("SmartClient.SelectedCameraChangedIndication")); // Internal
+                // Each registration object that RegisterCommunicationFilter returned in Init is
+                // handed back here. SelectedCameraChangedIndication (_obj5) is never registered in
+                // Init, so its call removes nothing.
+                _messageCommunication.UnRegisterCommunicationFilter(_obj6); // Server.ConfigurationChangedIndication  // External
+                _messageCommunication.UnRegisterCommunicationFilter(_obj1); // Server.NewEventIndication // External
+                _messageCommunication.UnRegisterCommunicationFilter(_obj2); // Server.NewAlarmIndication  // External
+                _messageCommunication.UnRegisterCommunicationFilter(_obj3); // SmartClient.SelectedViewItemChangedIndication // Internal
+                _messageCommunication.UnRegisterCommunicationFilter(_obj4); // SmartClient.SelectedViewChangedIndication // Internal
+                _messageCommunication.UnRegisterCommunicationFilter(_obj5); // SmartClient.SelectedCameraChangedIndication // Internal
                 #endregion
                 System.Diagnostics.Trace.WriteLine("DALTEDORDefinition::shutdown() called.");
             }
@@ -330,6 +330,8 @@ namespace DALTEDOR
                 {
                     _sidePanelPlugins.Add(new LsSidePanelPlugin());
                 }
+                _sidePanelPlugins.Add(new DALTEDOR.Client.DALTEDORSidePanelPlugin());
+                _settingsPanelPlugins.Add(new DALTEDOR.Client.DALTEDORSettingsPanelPlugin());
                 _backgroundPlugins.Add(new DALTEDOR.Background.DALTEDORBackgroundPlugin());
                 _viewItemPlugins.Add(new DALTEDOR.Client.DALTEDORViewItemPlugin());
                 _viewItemToolbarPlugins.Add(new DALTEDORViewItemToolbarPlugin());
@@ -384,13 +386,13 @@ namespace DALTEDOR
                 }
 
                 DALTEDOR.Global.global.Instance.m_mEventList.Clear();
-                Collection<VideoOS.Platform.Item> eventlist = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.TriggerEvent);
+                List<VideoOS.Platform.Item> eventlist = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.TriggerEvent);
                 foreach (VideoOS.Platform.Item item in eventlist)
                 {
                     CheckEventChildren(item);
                 }
                 DALTEDOR.Global.global.Instance.m_mCameraList.Clear();
-                Collection<VideoOS.Platform.Item> cameralist = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Camera);
+                List<VideoOS.Platform.Item> cameralist = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Camera);
                 foreach (VideoOS.Platform.Item item in cameralist)
                 {
                     CheckChildren(item);
@@ -537,6 +539,7 @@ namespace DALTEDOR
             try
             {
                 addToLog("# DALTEDOR Definiton closed #");
+                shutdown();
             }
             catch (Exception ex)
             {
@@ -635,7 +638,7 @@ namespace DALTEDOR
             if (DALTEDOR.Global.global.b_background_close == true) { return null; }
             try
             {
-                Collection<VideoOS.Platform.Item> mWindows = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Window);
+                List<VideoOS.Platform.Item> mWindows = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Window);
                 foreach (VideoOS.Platform.Item pWindow in mWindows)
                 {
                     if (pWindow.HasChildren != HasChildren.No)
@@ -672,7 +675,7 @@ namespace DALTEDOR
             if (DALTEDOR.Global.global.b_background_close == true) { return null; }
             try
             {
-                Collection<VideoOS.Platform.Item> mWindows = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Window);
+                List<VideoOS.Platform.Item> mWindows = VideoOS.Platform.Configuration.Instance.GetItemsByKind(VideoOS.Platform.Kind.Window);
                 foreach (VideoOS.Platform.Item pWindow in mWindows)
                 {
                     if (pWindow.HasChildren != HasChildren.No)

@@ -1,9 +1,6 @@
 using System;
 using VideoOS.Platform.Messaging;
-using VideoOS.ConfigurationAPI;
-using VideoOS.Platform.Util;
 using VideoOS.Platform;
-using VideoOS.ConfigurationApi.ClientService;
 using System.Windows.Forms;
 using System.Text;
 

@@ -6,7 +6,6 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using VideoOS.Platform;
-using VideoOS.Platform.SDK.Camera;
 
 namespace DALTEDOR
 {
