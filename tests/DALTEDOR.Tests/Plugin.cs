@@ -14,8 +14,15 @@ namespace DALTEDOR.Tests
 
         public static string Path_(string name) { return Path.Combine(Dir, name); }
 
+        static readonly StringWriter printed = new StringWriter();
+
+        /// <summary>What the client stand-in printed since the last start.</summary>
+        public static string Printed { get { lock (printed) return printed.ToString(); } }
+
         public static Host Start(string daltedorIni, string sutIni = null)
         {
+            lock (printed) printed.GetStringBuilder().Clear();
+            Console.SetOut(TextWriter.Synchronized(printed));
             foreach (var f in new[] { "daltedor.ini", "sut.ini", "cameras.ini", "presets.ini" })
                 File.Delete(Path_(f));
             File.WriteAllText(Path_("daltedor.ini"), daltedorIni);
