@@ -78,10 +78,15 @@ namespace SmartClient
                 _tiles.Controls.Clear();
                 _tiles.Tag = view;
                 _tiles.ColumnCount = columns;
+                _tiles.RowCount = Math.Max(1, (tiles.Count + columns - 1) / columns);
+                _tiles.ColumnStyles.Clear();
+                _tiles.RowStyles.Clear();
+                for (int c = 0; c < _tiles.ColumnCount; c++) _tiles.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / _tiles.ColumnCount));
+                for (int r = 0; r < _tiles.RowCount; r++) _tiles.RowStyles.Add(new RowStyle(SizeType.Percent, 100f / _tiles.RowCount));
                 for (int i = 0; i < tiles.Count; i++)
                 {
                     int index = i;
-                    var tile = new Button { Dock = DockStyle.Fill, Height = 120 };
+                    var tile = new Button { Dock = DockStyle.Fill };
                     tile.Click += (s, e) => Select(window, index);
                     _tiles.Controls.Add(tile);
                 }
