@@ -653,7 +653,7 @@ namespace DALTEDOR
                         global.Instance.addToLog(oItem.Name + " " + oItem.FQID.ObjectId.ToString());
 
                         // The key-value string is fetched before the isNumBlock check, but it is
-                        // only used on the button for numeric keys. The tooltip always appends it.
+                        // only used, on the button and the tooltip, for numeric keys.
                         string strNumBlock = global.Instance.getStringFromNumBlockButton(iButton);
                         if (global.Instance.isNumBlock(iButton))
                         {
@@ -664,7 +664,7 @@ namespace DALTEDOR
                             button.Text = "K";
                         }
 
-                        m_mToolTipList[iButton].SetToolTip(button, "K " + oItem.Name + " " + strNumBlock);
+                        m_mToolTipList[iButton].SetToolTip(button, "K " + oItem.Name + (global.Instance.isNumBlock(iButton) ? " " + strNumBlock : ""));
 
                         if (m_pIniSut != null)
                         {

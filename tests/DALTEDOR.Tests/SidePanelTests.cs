@@ -133,5 +133,30 @@ namespace DALTEDOR.Tests
                 Assert.Equal(new[] { "K Entrance [1]", "[2]", "E Door forced", "", "" }, new[] { 1, 2, 4, 5, 6 }.Select(i => Tip(panel, i)));
             });
         }
+
+        [Fact]
+        public void SutButtonIsAssignedThroughTypauswahlAndThePicker()
+        {
+            InHostWindow(Sut, SutIni, (host, window) =>
+            {
+                var panel = Panel<SutSidePanelUserControl>(window);
+                var ini = new IniFile("sut.ini");
+                Func<int, string[], string> click = (i, steps) =>
+                {
+                    var seen = Answer(steps);
+                    panel.m_mButtonList[i].PerformClick();
+                    Assert.Equal(steps.Length, seen.Count);
+                    return string.Join("|", seen) + "|" + panel.m_mButtonList[i].Text + "|" + Tip(panel, i) + "|" + ini.Read(i.ToString(), "Buttons");
+                };
+                Assert.Equal("Typauswahl|Kamera auf Taste|K.3|K Lobby 3|K_" + Cam + "3_Lobby", click(3, new[] { "Kameras", "Lobby" }));
+                Assert.Equal("Typauswahl|Kamera auf Taste|K|K Yard|K_" + Cam + "4_Yard", click(4, new[] { "Kameras", "Yard" }));
+                Assert.Equal("Typauswahl|Ereignis auf Taste|E|E Fence alarm|E_" + Ev + "2_Fence alarm", click(5, new[] { "Ereignisse", "Fence alarm" }));
+                Assert.Equal("Typauswahl|Position auf Taste|P|Pos. Barrier-|P_a0000000-0000-0000-0000-000000000002_Barrier_" + Cam + "2", click(6, new[] { "Positionen", "Barrier" }));
+                Assert.Equal("Typauswahl|||", click(4, new[] { "Löschen" }));
+                Assert.False(ini.KeyExists("4", "Buttons"));
+                Assert.Equal("Typauswahl|E|E Fence alarm|E_" + Ev + "2_Fence alarm", click(5, new[] { "x" }));
+                Assert.Equal("Typauswahl|Kamera auf Taste|E|E Fence alarm|E_" + Ev + "2_Fence alarm", click(5, new[] { "Kameras", "Cancel" }));
+            });
+        }
     }
 }
