@@ -158,5 +158,32 @@ namespace DALTEDOR.Tests
                 Assert.Equal("Typauswahl|Kamera auf Taste|E|E Fence alarm|E_" + Ev + "2_Fence alarm", click(5, new[] { "Kameras", "Cancel" }));
             });
         }
+
+        [Fact]
+        public void QuickPopulateAndClearAllActOnYesOnly()
+        {
+            InHostWindow(Sut, SutIni + "27=E_" + Ev + "1_Door forced\r\n", (host, window) =>
+            {
+                var panel = Panel<SutSidePanelUserControl>(window);
+                var ini = new IniFile("sut.ini");
+                Action<string, string> click = (name, answer) =>
+                {
+                    var seen = Answer(answer);
+                    panel.Controls.OfType<Button>().Single(b => b.Text == name).PerformClick();
+                    Assert.Equal(new[] { name }, seen);
+                };
+                Func<string> state = () => string.Join("|", new[] { 1, 4, 5, 6, 7, 27 }.Select(i => panel.m_mButtonList[i].Text + ";" + Tip(panel, i) + ";" + ini.Read(i.ToString(), "Buttons")));
+                string before = state();
+                click("Quick Populate", "No");
+                Assert.Equal(before, state());
+                click("Quick Populate", "Yes");
+                string populated = "K 1;K Entrance;K_" + Cam + "1_Entrance|K;K Yard;K_" + Cam + "4_Yard|E;E Door forced;E_" + Ev + "1_Door forced|E;E Fence alarm;E_" + Ev + "2_Fence alarm|;;|E C;E Door forced [C];E_" + Ev + "1_Door forced";
+                Assert.Equal(populated, state());
+                click("Clear All", "No");
+                Assert.Equal(populated, state());
+                click("Clear All", "Yes");
+                Assert.Equal(" 1; 1;|;;|;;|;;|;;| C; C;", state());
+            });
+        }
     }
 }
