@@ -291,11 +291,11 @@ namespace DALTEDOR
 
             this.Controls.Add(m_pTextBox);
 
-            // KeyDown, Leave and LostFocus all lead to the same comparison. If nothing has changed
-            // since the last store, nothing is asked.
+            // KeyDown and Leave lead to the same comparison. If nothing has changed since the last
+            // store, nothing is asked. LostFocus is not used: the question box takes the focus and
+            // would ask a second time.
             m_pTextBox.KeyDown += licencekeyChanged;
             m_pTextBox.Leave += licencekeyChanged;
-            m_pTextBox.LostFocus += licencekeyChanged;
 
             this.Name = "SutSidePanelUserControl";
 
@@ -364,8 +364,8 @@ namespace DALTEDOR
                 }
                 else
                 {
-                    // On No the box is reset to the stored key, so the next Leave or LostFocus
-                    // finds no difference and does not ask again.
+                    // On No the box is reset to the stored key, so the next Leave finds no
+                    // difference and does not ask again.
                     m_pTextBox.Text = m_pLicensekey;
                 }
 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
@@ -184,6 +185,36 @@ namespace DALTEDOR.Tests
                 click("Clear All", "Yes");
                 Assert.Equal(" 1; 1;|;;|;;|;;|;;| C; C;", state());
             });
+        }
+
+        [Fact]
+        public void LicenceKeyBoxShowsTheMacAndStoresAChangedKeyOnYesOnly()
+        {
+            global.Instance.LicenseKey = null;
+            global.Instance.MacAddress = "00:11:22:33:44:55";
+            InHostWindow(Sut, SutIni, (host, window) =>
+            {
+                var panel = Panel<SutSidePanelUserControl>(window);
+                var box = panel.Controls.OfType<TextBox>().Single();
+                var label = panel.Controls.OfType<Label>().Single();
+                var ini = new IniFile("sut.ini");
+                Func<string, string, string> type = (key, answer) =>
+                {
+                    var seen = Answer(answer, answer);
+                    box.Focus();
+                    box.Text = key;
+                    if (answer == "Yes") panel.m_mButtonList[28].Focus(); // leaves the box
+                    else typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(box, new object[] { new KeyEventArgs(Keys.Return) });
+                    Application.DoEvents();
+                    return string.Join("|", seen) + "|" + box.Text + "|" + label.Text + "|" + ini.Read("Licensekey", "SUT");
+                };
+                Assert.Equal("00:11:22:33:44:55|Kennung:", box.Text + "|" + label.Text);
+                Assert.Equal("Change Lisense|ANY-TEXT|Licensekey:|ANY-TEXT", type("ANY-TEXT", "Yes"));
+                Assert.Equal("Change Lisense|ANY-TEXT|Licensekey:|ANY-TEXT", type("OTHER", "No"));
+                var again = host.Definition.SidePanelPlugins.OfType<SutSidePanelPlugin>().Single().GenerateUserControl();
+                Assert.Equal("ANY-TEXT|Licensekey:", again.Controls.OfType<TextBox>().Single().Text + "|" + again.Controls.OfType<Label>().Single().Text);
+            });
+            global.Instance.LicenseKey = null;
         }
     }
 }
