@@ -78,6 +78,11 @@ namespace SmartClient
                 _tiles.Controls.Clear();
                 _tiles.Tag = view;
                 _tiles.ColumnCount = columns;
+                _tiles.ColumnStyles.Clear();
+                _tiles.RowStyles.Clear();
+                for (int i = 0; i < columns; i++) _tiles.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100f / columns));
+                int rows = Math.Max(1, (tiles.Count + columns - 1) / columns);
+                for (int i = 0; i < rows; i++) _tiles.RowStyles.Add(new RowStyle(SizeType.Percent, 100f / rows));
                 for (int i = 0; i < tiles.Count; i++)
                 {
                     int index = i;
