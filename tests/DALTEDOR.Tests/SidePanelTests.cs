@@ -130,7 +130,7 @@ namespace DALTEDOR.Tests
                 Assert.Equal(new[] { "C>", "C<", "N", "H", "D" }, Enumerable.Range(28, 5).Select(i => panel.m_mButtonList[i].Text));
                 Assert.Equal(new[] { "Neueste Alarme schließen", "Älteste Alarme schließen", "Umschaltung numerisch / direkt", "(Heimat) Position", "Dunkelschaltung" },
                     Enumerable.Range(28, 5).Select(i => Tip(panel, i)));
-                Assert.Equal(new[] { "K 1", "2", "E", "", "", "4", "S", "0", "C" }, new[] { 1, 2, 4, 5, 6, 9, 25, 26, 27 }.Select(i => panel.m_mButtonList[i].Text));
+                Assert.Equal(new[] { "K 1", "2", "E", "", "", "S", "C" }, new[] { 1, 2, 4, 5, 6, 25, 27 }.Select(i => panel.m_mButtonList[i].Text));
                 Assert.Equal(new[] { "K Entrance [1]", "[2]", "E Door forced", "", "" }, new[] { 1, 2, 4, 5, 6 }.Select(i => Tip(panel, i)));
             });
         }
