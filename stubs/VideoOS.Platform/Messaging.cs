@@ -135,7 +135,7 @@ namespace VideoOS.Platform
     internal static class ClientHandling
     {
         internal static Guid MainWindowId;
-        static Guid _selectedWindowId;
+        internal static Guid SelectedWindowId;
         static int _floatingCount;
         static readonly object PrintLock = new object();
 
@@ -185,20 +185,20 @@ namespace VideoOS.Platform
                         if (view != null) w.Children.Add(view);
                         Site.Register(w);
                         Site.Top(Kind.Window).Add(w);
-                        _selectedWindowId = w.FQID.ObjectId;
+                        SelectedWindowId = w.FQID.ObjectId;
                         return w.FQID;
                     case "SetViewInWindow":
                         if (target != null && view != null) { target.Children.Clear(); target.Children.Add(view); }
                         break;
                     case "SelectWindow":
-                        if (target != null) _selectedWindowId = target.FQID.ObjectId;
+                        if (target != null) SelectedWindowId = target.FQID.ObjectId;
                         break;
                     case "MinimizeWindow":
                     case "RestoreWindow":
                         if (target != null) target.Properties["Minimized"] = (d.MultiWindowCommand == "MinimizeWindow").ToString();
                         break;
                     case "CloseSelectedWindow":
-                        Site.Top(Kind.Window).RemoveAll(x => x.FQID.ObjectId == _selectedWindowId && x.FQID.ObjectId != MainWindowId);
+                        Site.Top(Kind.Window).RemoveAll(x => x.FQID.ObjectId == SelectedWindowId && x.FQID.ObjectId != MainWindowId);
                         break;
                 }
             }
@@ -211,10 +211,10 @@ namespace VideoOS.Platform
             Item tile;
             lock (Site.Lock)
             {
-                Item window = Configuration.Instance.GetItem(_selectedWindowId, Kind.Window) ?? Configuration.Instance.GetItem(MainWindowId, Kind.Window);
+                Item window = Configuration.Instance.GetItem(SelectedWindowId, Kind.Window) ?? Configuration.Instance.GetItem(MainWindowId, Kind.Window);
                 var view = window == null ? null : window.Children.FirstOrDefault();
                 if (view == null || index < 0 || index >= view.Children.Count) return;
-                _selectedWindowId = window.FQID.ObjectId;
+                SelectedWindowId = window.FQID.ObjectId;
                 tile = view.Children[index];
             }
             Print("SetSelectedViewItemCommand " + index + " camera=" + tile.Properties["CurrentCameraId"]);

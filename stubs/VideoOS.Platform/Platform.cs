@@ -87,14 +87,13 @@ namespace VideoOS.Platform
             return Tops[kind];
         }
 
-        /// <summary>Loads (or reloads) the site file. Windows opened at run time stay.</summary>
+        /// <summary>Loads (or reloads) the site file, as a new client session: windows opened at run time are gone, the main window is selected.</summary>
         public static void Load(string path, EnvironmentType environmentType = EnvironmentType.SmartClient)
         {
             var root = System.Xml.Linq.XDocument.Load(path).Root;
             lock (Lock)
             {
                 EnvironmentManager.Instance.EnvironmentType = environmentType;
-                var floating = Top(Kind.Window).Where(w => !w.FQID.ObjectId.Equals(ClientHandling.MainWindowId)).ToList();
                 Tops.Clear(); All.Clear(); PluginItems.Clear(); AlarmDefinitions.Clear(); Alarms.Clear();
                 foreach (var e in root.Elements())
                 {
@@ -116,12 +115,10 @@ namespace VideoOS.Platform
                     }
                 }
                 var windows = Top(Kind.Window);
-                if (windows.Count > 0) ClientHandling.MainWindowId = windows[0].FQID.ObjectId;
-                foreach (var w in floating) { windows.Add(w); RegisterTree(w); }
+                ClientHandling.MainWindowId = windows.Count > 0 ? windows[0].FQID.ObjectId : Guid.Empty;
+                ClientHandling.SelectedWindowId = ClientHandling.MainWindowId;
             }
         }
-
-        static void RegisterTree(Item item) { Register(item); foreach (var c in item.Children) RegisterTree(c); }
 
         static string Attr(System.Xml.Linq.XElement e, string name)
         {
