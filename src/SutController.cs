@@ -1630,7 +1630,7 @@ namespace DALTEDOR
                 // Display max: 16 Stellen lang:
                 if (sSutDisplay.Length > 16)
                 {
-                    sSutDisplay = sSutDisplay.Substring(0, 15);
+                    sSutDisplay = sSutDisplay.Substring(0, 16);
                 }
 
                 // Check, dass nicht die selbe Anzeige doppelt versendet wird
