@@ -828,10 +828,10 @@ namespace DALTEDOR
                     }
                 }
 
-                if (global.Instance.m_mPtzList.ContainsKey(m_pLastCamera.FQID.ObjectId.ToString()))
+                if (global.Instance.m_mPtzList.ContainsKey(pCamera.FQID.ObjectId.ToString()))
                 {
 
-                    if (global.Instance.m_mPtzList[m_pLastCamera.FQID.ObjectId.ToString()])
+                    if (global.Instance.m_mPtzList[pCamera.FQID.ObjectId.ToString()])
                     {
                         bPtzFound = true;
                         m_bPtz = true;
