@@ -910,6 +910,8 @@ namespace DALTEDOR
         public void buttonPressed(int iButton)
         {
             iButton = Convert.ToInt32(iButton);
+            if ((LicOk == false) && (m_iDemoSeconds <= 0))
+                return;
             if (iButton == 32)  // camera with return
                 {
                     showCamera(0, false, "");
