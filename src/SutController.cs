@@ -1062,6 +1062,8 @@ namespace DALTEDOR
                         {
                             EnvironmentManager.Instance.SendMessage(new VideoOS.Platform.Messaging.Message(VideoOS.Platform.Messaging.MessageId.SmartClient.ApplicationControlCommand, "Close"), null, null);
                         });
+                        m_iEingabe = 0;
+                        return;
                     }
 
                     // send application control command to the smart client
