@@ -195,6 +195,7 @@ namespace DALTEDOR
 
             // LCD-Display leeren
             m_sLastDisplay = "";
+            bWaitForDisplay = false;
             send2sut("AUF WIEDERSEHEN!");
             System.Threading.Thread.Sleep(2000);
             send2sut("");
