@@ -195,6 +195,7 @@ namespace DALTEDOR
 
             // LCD-Display leeren
             m_sLastDisplay = "";
+            bWaitForDisplay = false;
             send2sut("AUF WIEDERSEHEN!");
             System.Threading.Thread.Sleep(2000);
             send2sut("");
@@ -828,10 +829,10 @@ namespace DALTEDOR
                     }
                 }
 
-                if (global.Instance.m_mPtzList.ContainsKey(m_pLastCamera.FQID.ObjectId.ToString()))
+                if (global.Instance.m_mPtzList.ContainsKey(pCamera.FQID.ObjectId.ToString()))
                 {
 
-                    if (global.Instance.m_mPtzList[m_pLastCamera.FQID.ObjectId.ToString()])
+                    if (global.Instance.m_mPtzList[pCamera.FQID.ObjectId.ToString()])
                     {
                         bPtzFound = true;
                         m_bPtz = true;
@@ -910,6 +911,8 @@ namespace DALTEDOR
         public void buttonPressed(int iButton)
         {
             iButton = Convert.ToInt32(iButton);
+            if ((LicOk == false) && (m_iDemoSeconds <= 0))
+                return;
             if (iButton == 32)  // camera with return
                 {
                     showCamera(0, false, "");
@@ -1060,6 +1063,8 @@ namespace DALTEDOR
                         {
                             EnvironmentManager.Instance.SendMessage(new VideoOS.Platform.Messaging.Message(VideoOS.Platform.Messaging.MessageId.SmartClient.ApplicationControlCommand, "Close"), null, null);
                         });
+                        m_iEingabe = 0;
+                        return;
                     }
 
                     // send application control command to the smart client
@@ -1630,7 +1635,7 @@ namespace DALTEDOR
                 // Display max: 16 Stellen lang:
                 if (sSutDisplay.Length > 16)
                 {
-                    sSutDisplay = sSutDisplay.Substring(0, 15);
+                    sSutDisplay = sSutDisplay.Substring(0, 16);
                 }
 
                 // Check, dass nicht die selbe Anzeige doppelt versendet wird
