@@ -19,9 +19,11 @@ namespace DALTEDOR.Tests
         /// <summary>What the client stand-in printed since the last start.</summary>
         public static string Printed { get { lock (printed) return printed.ToString(); } }
 
+        public static void ClearPrinted() { lock (printed) printed.GetStringBuilder().Clear(); }
+
         public static Host Start(string daltedorIni, string sutIni = null)
         {
-            lock (printed) printed.GetStringBuilder().Clear();
+            ClearPrinted();
             Console.SetOut(TextWriter.Synchronized(printed));
             foreach (var f in new[] { "daltedor.ini", "sut.ini", "cameras.ini", "presets.ini" })
                 File.Delete(Path_(f));

@@ -220,8 +220,6 @@ namespace DALTEDOR.Tests
         [Fact]
         public void AButtonAssignedInThePanelWorksFromTheDesk()
         {
-            var output = new StringWriter();
-            var console = Console.Out;
             InHostWindow(Sut, SutIni, (host, window) =>
             {
                 var panel = Panel<SutSidePanelUserControl>(window);
@@ -229,15 +227,11 @@ namespace DALTEDOR.Tests
                 panel.m_mButtonList[4].PerformClick();
                 Answer("Positionen", "Gate");
                 panel.m_mButtonList[5].PerformClick();
-                Console.SetOut(TextWriter.Synchronized(output));
-                try
-                {
-                    host.Definition.m_pSutController.buttonPressed(4);
-                    host.Definition.m_pSutController.buttonPressed(5);
-                    Assert.True(Plugin.WaitFor(() => new[] { "TriggerCommand  to Door forced(" + Ev + "1)", "TriggerCommand  to Gate(a0000000-0000-0000-0000-000000000001)",
-                        "SetSelectedViewItemCommand 0 camera=" + Cam + "2" }.All(output.ToString().Contains)), output.ToString());
-                }
-                finally { Console.SetOut(console); }
+                Plugin.ClearPrinted();
+                host.Definition.m_pSutController.buttonPressed(4);
+                host.Definition.m_pSutController.buttonPressed(5);
+                Assert.True(Plugin.WaitFor(() => new[] { "TriggerCommand  to Door forced(" + Ev + "1)", "TriggerCommand  to Gate(a0000000-0000-0000-0000-000000000001)",
+                    "SetSelectedViewItemCommand 0 camera=" + Cam + "2" }.All(Plugin.Printed.Contains)), Plugin.Printed);
             });
         }
     }

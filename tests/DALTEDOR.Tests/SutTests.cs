@@ -293,15 +293,12 @@ namespace DALTEDOR.Tests
             static readonly byte[] PadCodes = { 17, 18, 19, 22, 23, 24, 33, 34, 35, 38, 39, 40 };
             readonly UdpClient _udp = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.2"), 7000));
             readonly List<string> _shown = new List<string>();
-            readonly Capture _out = new Capture();
-            readonly TextWriter _console = Console.Out;
             readonly Host _host;
             bool _stopped;
 
             public Desk(string sut = "", string matrix = "")
             {
                 new Thread(Read) { IsBackground = true }.Start();
-                Console.SetOut(_out);
                 try
                 {
                     // A listener stopped by the last test's Stop leaves this process-wide flag set, which would restart
@@ -336,14 +333,14 @@ namespace DALTEDOR.Tests
             public void Send(params byte[] bytes) { _udp.Send(bytes, bytes.Length, "127.0.0.1", 22281); Thread.Sleep(30); }
             public void Press(byte key) { Send(129, key); Send(129, 0); }
             public void Keys(string keys) { foreach (char c in keys) Press(PadCodes[Pad.IndexOf(c)]); }
-            public void Mark() { lock (_shown) _shown.Clear(); _out.Clear(); }
+            public void Mark() { lock (_shown) _shown.Clear(); Plugin.ClearPrinted(); }
             public void Shows(string text, int ms = 5000)
             {
-                Assert.True(Plugin.WaitFor(() => Shown.Contains(text.TrimEnd()), ms), "display lacks '" + text + "': " + string.Join(" | ", Shown) + "\n" + _out);
+                Assert.True(Plugin.WaitFor(() => Shown.Contains(text.TrimEnd()), ms), "display lacks '" + text + "': " + string.Join(" | ", Shown) + "\n" + Plugin.Printed);
             }
             public void Printed(string line)
             {
-                Assert.True(Plugin.WaitFor(() => _out.ToString().Contains(line)), "stdout lacks '" + line + "': " + _out + "\n" + string.Join(" | ", Shown));
+                Assert.True(Plugin.WaitFor(() => Plugin.Printed.Contains(line)), "stdout lacks '" + line + "': " + Plugin.Printed + "\n" + string.Join(" | ", Shown));
             }
             public int AlarmState(Guid id) { return new AlarmClientManager().GetAlarmClient(null).Get(id).State; }
 
@@ -369,19 +366,10 @@ namespace DALTEDOR.Tests
             public void Dispose()
             {
                 try { Stop(); }
-                finally { _udp.Close(); Console.SetOut(_console); }
+                finally { _udp.Close(); }
             }
         }
 
         /// <summary>Standard output, kept for the test.</summary>
-        sealed class Capture : TextWriter
-        {
-            readonly StringBuilder _text = new StringBuilder();
-            public override Encoding Encoding { get { return Encoding.UTF8; } }
-            public override void Write(char value) { lock (_text) _text.Append(value); }
-            public override void Write(string value) { lock (_text) _text.Append(value); }
-            public void Clear() { lock (_text) _text.Clear(); }
-            public override string ToString() { lock (_text) return _text.ToString(); }
-        }
     }
 }
