@@ -1289,12 +1289,18 @@ namespace DALTEDOR
             global.Instance.addToLog("Layout: " + global.Instance.ActiveLayout.Name);
 
             global.Instance.bDark = false;
-            if (iCamera == 0 && global.Instance.iDark > 0)
+            // A dark camera set by the gateway (iDark 0, m_sDarkCamera its id) is used by its
+            // number from cameras.ini.
+            int iDark = global.Instance.iDark;
+            foreach (KeyValuePair<string, VideoOS.Platform.Item> kv in global.Instance.m_mGlobalCameraList)
+                if (iDark == 0 && kv.Value.FQID.ObjectId.ToString() == global.Instance.m_sDarkCamera)
+                    iDark = Convert.ToInt32(kv.Key);
+            if (iCamera == 0 && iDark > 0)
             {
                 sendTemp2sut(" DUNKELSTEUERUNG", 1200);
                 m_sLastDisplay = " DUNKELSTEUERUNG";
                 globalId = true;
-                iCamera = global.Instance.iDark;
+                iCamera = iDark;
                 global.Instance.bDark = true;
             }
 

@@ -77,12 +77,15 @@ namespace DALTEDOR.Tests
         [Fact]
         public void DarkPutsTheDarkCameraIntoTheTileOrEmptiesIt()
         {
-            foreach (var dark in new[] { "4", "0" })
-                using (var d = new Desk(matrix: "[Matrix]\r\nDark=" + dark + "\r\n"))
+            foreach (var dark in new[] { "4", "0", "gateway" })
+                using (var d = new Desk(matrix: (dark == "gateway" ? "[LogicServer]\r\nEnabled=True\r\nListeningPort=22283\r\n" : "") + "[Matrix]\r\nDark=" + (dark == "4" ? 4 : 0) + "\r\n"))
                 {
+                    if (dark == "gateway")
+                        using (var gateway = new Gateway(22283))
+                            Assert.True(gateway.Ask("?ALIVE^" + Cam(3), "!alive"));
                     d.Press(Dark);
                     d.Shows(" DUNKELSTEUERUNG");
-                    Assert.True(Plugin.WaitFor(() => d.Tile(0) == (dark == "4" ? Cam(4) : "")));
+                    Assert.True(Plugin.WaitFor(() => d.Tile(0) == (dark == "4" ? Cam(4) : dark == "gateway" ? Cam(3) : "")));
                 }
         }
 
@@ -301,10 +304,11 @@ namespace DALTEDOR.Tests
                 new Thread(Read) { IsBackground = true }.Start();
                 try
                 {
-                    // A listener stopped by the last test's Stop leaves this process-wide flag set, which would restart
-                    // the new listener at its first tick; the client starts the plug-in once per process.
+                    // The client starts the plug-in once per process; a test process starts it again, so the
+                    // process-wide listener flag (set by the last Stop) and dark camera are reset first.
                     Global.global.Instance.m_bListeneriszu = false;
-                    _host = Plugin.Start("[LogicServer]\r\nEnabled=False\r\n[SUT]\r\nEnabled=True\r\n" + matrix,
+                    Global.global.Instance.m_sDarkCamera = "leer";
+                    _host = Plugin.Start(matrix + "[LogicServer]\r\nEnabled=False\r\n[SUT]\r\nEnabled=True\r\n",
                         "[SUT]\r\nListeningPort=22281\r\nLicensePort=22282\r\n" + (sut.Contains("DemoSecs") ? "" : "DemoSecs=3600\r\n") + sut + "[Buttons]\r\n" + Buttons);
                     Send(129, 0);
                     Assert.True(Plugin.WaitFor(() => Controller.SutIp == "127.0.0.2"));
