@@ -35,6 +35,13 @@ namespace DALTEDOR.Tests
             return host;
         }
 
+        /// <summary>Reads a file the plug-in still holds open for writing (its logs).</summary>
+        public static string ReadShared(string path)
+        {
+            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                return new StreamReader(stream).ReadToEnd();
+        }
+
         /// <summary>Waits until the condition holds, at most a few seconds.</summary>
         public static bool WaitFor(Func<bool> condition, int ms = 5000)
         {

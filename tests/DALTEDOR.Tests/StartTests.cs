@@ -25,7 +25,7 @@ namespace DALTEDOR.Tests
                 var presets = new IniFile("presets.ini");
                 Assert.Equal("Gate_c0000000-0000-0000-0000-000000000002_1", presets.Read("1", "Kamera2"));
                 Assert.Equal("Barrier_c0000000-0000-0000-0000-000000000002_2", presets.Read("2", "Kamera2"));
-                Assert.True(Plugin.WaitFor(() => ReadShared(Plugin.Path_("logs/sdcplugin.log")).Contains("# STARTUP #")));
+                Assert.True(Plugin.WaitFor(() => Plugin.ReadShared(Plugin.Path_("logs/sdcplugin.log")).Contains("# STARTUP #")));
                 using (var gateway = new Gateway(22181))
                     Assert.True(gateway.Ask("?ALIVE", "!alive"));
             }
@@ -34,12 +34,6 @@ namespace DALTEDOR.Tests
                 host.Stop();
             }
             Assert.Throws<SocketException>(() => new TcpClient("127.0.0.1", 22181));
-        }
-
-        static string ReadShared(string path)
-        {
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                return new StreamReader(stream).ReadToEnd();
         }
     }
 }

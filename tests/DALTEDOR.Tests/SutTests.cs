@@ -68,7 +68,7 @@ namespace DALTEDOR.Tests
                 d.Keys("999*3*");
                 d.Printed("ApplicationControlCommand Close");
                 d.Shows("Lobby");
-                Assert.False(d.Shown.Contains("999 ungueltig!"));
+                Assert.DoesNotContain("999 ungueltig!", d.Shown);
                 d.Press(NumPad);
                 d.Shows("Direktanwahl");
             }
@@ -252,7 +252,7 @@ namespace DALTEDOR.Tests
         {
             using (var d = new Desk())
             {
-                Func<int> restarts = () => ReadShared(Plugin.Path_("logs/sdcerrors.log")).Split(new[] { "Start SUT RX Listener !" }, StringSplitOptions.None).Length;
+                Func<int> restarts = () => Plugin.ReadShared(Plugin.Path_("logs/sdcerrors.log")).Split(new[] { "Start SUT RX Listener !" }, StringSplitOptions.None).Length;
                 int before = restarts();
                 d.Controller.m_iSUT_RX_Timeout = 3;
                 Assert.True(Plugin.WaitFor(() => restarts() > before, 10000));
@@ -281,12 +281,6 @@ namespace DALTEDOR.Tests
                 server.prData("show9\r");
                 d.Shows("# 9 unbelegt !");
             }
-        }
-
-        static string ReadShared(string path)
-        {
-            using (var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-                return new StreamReader(stream).ReadToEnd();
         }
 
         /// <summary>The plug-in started with the SUT on port 22281 (licence 22282), the desk on 127.0.0.2:7000, stdout captured.</summary>
