@@ -126,7 +126,8 @@ namespace DALTEDOR
             m_bshutdown = true;
             try
             {
-                foreach (var pair in m_mTcpClients)
+                // A copy: a client thread that sees its connection end removes itself meanwhile.
+                foreach (var pair in m_mTcpClients.ToList())
                 {
                     TcpClient pTcpClient = pair.Value;
                     if (pTcpClient != null)

@@ -63,7 +63,11 @@ namespace DALTEDOR.Tests
 
         public Gateway(int port)
         {
-            _client = new TcpClient("127.0.0.1", port);
+            for (int i = 0; _client == null; i++)
+            {
+                try { _client = new TcpClient("127.0.0.1", port); }
+                catch (SocketException) { if (i == 40) throw; Thread.Sleep(50); }
+            }
             _reader = new Thread(() =>
             {
                 var buffer = new byte[4096];
