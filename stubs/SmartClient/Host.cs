@@ -27,8 +27,10 @@ namespace SmartClient
             foreach (var p in Definition.BackgroundPlugins) p.Init();
             foreach (var p in Definition.ViewItemPlugins) p.Init();
             foreach (var p in Definition.SidePanelPlugins) p.Init();
-            _watcher = new FileSystemWatcher(Path.GetDirectoryName(_sitePath), Path.GetFileName(_sitePath)) { NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size };
+            _watcher = new FileSystemWatcher(Path.GetDirectoryName(_sitePath), Path.GetFileName(_sitePath)) { NotifyFilter = NotifyFilters.LastWrite | NotifyFilters.Size | NotifyFilters.FileName };
             _watcher.Changed += (s, e) => Reload();
+            _watcher.Created += (s, e) => Reload();
+            _watcher.Renamed += (s, e) => Reload();
             _watcher.EnableRaisingEvents = true;
         }
 
