@@ -191,7 +191,7 @@ namespace VideoOS.Platform.Client
             }
         }
 
-        internal void SetLayoutFromChildren(string layout)
+        internal void SetSiteLayout(string layout)
         {
             int n = layout == "" ? 1 : int.Parse(layout.Split('x')[0]);
             _layout = Enumerable.Range(0, n * n).Select(i => new Rectangle(i % n * 1000 / n, i / n * 1000 / n, 1000 / n, 1000 / n)).ToArray();

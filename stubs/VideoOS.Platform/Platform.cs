@@ -153,7 +153,7 @@ namespace VideoOS.Platform
                 child.FQID.ParentId = item.FQID.ObjectId;
                 item.Children.Add(child);
             }
-            if (tag == "view") ((Client.ViewAndLayoutItem)item).SetLayoutFromChildren(Attr(e, "layout"));
+            if (tag == "view") ((Client.ViewAndLayoutItem)item).SetSiteLayout(Attr(e, "layout"));
             Register(item);
             return item;
         }
