@@ -160,7 +160,7 @@ namespace DALTEDOR
                             m_ViewAndLayoutItemActual = null;
                             m_FQIDwindowActual = null;
                         }
-                        // Zeroes the stored id list in place. The next showWindow then differs
+                        // Zeroes the stored copy of the id list. The next showWindow then differs
                         // from it and sends the cameras again.
                         Array.Clear(m_saCameraIdListActual, 0, iAnz);
                         // Sends the command last in mwcData once more; in hide mode this is a
@@ -207,15 +207,15 @@ namespace DALTEDOR
                 }
 
                 bool sameCameras = false;
-                // SequenceEqual throws if saCameraIdList is null. The list is stored by reference,
-                // so the caller must not change it afterwards.
+                // SequenceEqual throws if saCameraIdList is null. A copy is stored, since
+                // closeWindow zeroes it.
                 if (saCameraIdList.SequenceEqual(m_saCameraIdListActual))
                 {
                     sameCameras = true;
                 }
                 else
                 {
-                    m_saCameraIdListActual = saCameraIdList;
+                    m_saCameraIdListActual = saCameraIdList.ToArray();
                 }
 
                 bool sameSize = false;

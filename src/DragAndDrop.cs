@@ -325,8 +325,10 @@ namespace DALTEDOR
         {
             global.Instance.m_sCurrentCamera = "";
             global.Instance.m_pCurrentCamera = null;
-            // Makes later resize events no-ops; drops and close events still run.
+            // Makes later resize events no-ops; drops and close events still run. New image
+            // viewers get no button.
             m_bShutdown = true;
+            ClientControl.Instance.NewImageViewerControlEvent -= NewImageViewerControlEvent;
         }
     }
 }

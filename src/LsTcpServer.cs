@@ -77,7 +77,13 @@ namespace DALTEDOR
             }
             try
             {
-                m_pTcpServer = new TcpListener(m_iTcpPort);
+                // Loopback unless [LogicServer] ListeningAddress names an address a gateway elsewhere reaches.
+                m_pIniLs = new IniFile("daltedor.ini");
+                if (!m_pIniLs.KeyExists("ListeningAddress", "LogicServer"))
+                {
+                    m_pIniLs.Write("ListeningAddress", IPAddress.Loopback.ToString(), "LogicServer");
+                }
+                m_pTcpServer = new TcpListener(IPAddress.Parse(m_pIniLs.Read("ListeningAddress", "LogicServer")), m_iTcpPort);
                 m_pListenerThread = new Thread(new ThreadStart(this.listen));
                 m_pListenerThread.Start();
 
@@ -107,11 +113,11 @@ namespace DALTEDOR
         //**************************************************************************************
         private void OnTestEvent()
         {
-            if (Global.@global.Instance.m_sDarkTX != "")
+            string sDarkTX = Interlocked.Exchange(ref Global.@global.Instance.m_sDarkTX, "");
+            if (sDarkTX != "")
             {
-                send(Global.@global.Instance.m_sDarkTX);
+                send(sDarkTX);
             }
-            Global.@global.Instance.m_sDarkTX = "";
         }
         //***************************************************************
         ~LsTcpServer()
@@ -126,8 +132,17 @@ namespace DALTEDOR
             m_bshutdown = true;
             try
             {
+                if (TXTimer != null)
+                {
+                    TXTimer.Stop();
+                }
+                List<KeyValuePair<EndPoint, TcpClient>> lClients;
+                lock (m_mTcpClients)
+                {
+                    lClients = m_mTcpClients.ToList();
+                }
                 // A copy: a client thread that sees its connection end removes itself meanwhile.
-                foreach (var pair in m_mTcpClients.ToList())
+                foreach (var pair in lClients)
                 {
                     TcpClient pTcpClient = pair.Value;
                     if (pTcpClient != null)
@@ -160,14 +175,21 @@ namespace DALTEDOR
             {
                 m_pTcpServer.Start();
             }
-            catch (System.Exception e) { }
+            catch (System.Exception e)
+            {
+                Trace.WriteLine("LsTcpServer::listen() " + e.Message);
+                return;
+            }
             while (!m_bshutdown)
             {
                 TcpClient pTcpClient;
                 try
                 {
                     pTcpClient = m_pTcpServer.AcceptTcpClient();
-                    m_mTcpClients.Add(pTcpClient.Client.RemoteEndPoint, pTcpClient);
+                    lock (m_mTcpClients)
+                    {
+                        m_mTcpClients.Add(pTcpClient.Client.RemoteEndPoint, pTcpClient);
+                    }
                     Thread x = new Thread(new ParameterizedThreadStart(this.listenClient));
                     x.Start(pTcpClient);
                 }
@@ -186,7 +208,10 @@ namespace DALTEDOR
         {
             TcpClient pTcpClient = (TcpClient)client;
             NetworkStream pTcpStream = pTcpClient.GetStream();
-            m_mTcpStreams.Add(pTcpClient.Client.RemoteEndPoint, pTcpStream);
+            lock (m_mTcpStreams)
+            {
+                m_mTcpStreams.Add(pTcpClient.Client.RemoteEndPoint, pTcpStream);
+            }
             byte[] pBuffer = new byte[4096];
             string sReceivedText = "";
             int iBytesRead;
@@ -234,7 +259,15 @@ namespace DALTEDOR
                     send("^Logout");
                 }
             }
-            m_mTcpClients.Remove(eClient);
+            lock (m_mTcpClients)
+            {
+                m_mTcpClients.Remove(eClient);
+            }
+            lock (m_mTcpStreams)
+            {
+                m_mTcpStreams.Remove(eClient);
+            }
+            pTcpClient.Close();
             m_bConnect = false;
         }
         //***************************************************************
@@ -263,6 +296,7 @@ namespace DALTEDOR
             {
                 try
                 {
+                    lock (m_mTcpClients)
                     foreach (var pair in m_mTcpClients)
                     {
                         TcpClient pTcpClient = pair.Value;
@@ -337,7 +371,7 @@ namespace DALTEDOR
                             {
                                 s = s + element + " ";
                             }
-                            send(pair.Key.ToString() + pair.Value.Name + "(" + pair.Value.FQID.ObjectId.ToString() + ") " + pair.Value.GetChildren().Count() + "\n");
+                            send(pair.Key.ToString() + "(" + pair.Value.FQID.ObjectId.ToString() + ") " + pair.Value.GetChildren().Count() + "\n");
                         }
                     }
                     catch (System.Exception e) { }
@@ -502,7 +536,7 @@ namespace DALTEDOR
                     {
                         pAlarmDefinition = Global.@global.Instance.m_mAlertDefConfDict[sAlarmDefinitionObjectid];
                     }
-                    Trace.WriteLine(" AlarmDefinition " + pAlarmDefinition.Name);
+                    Trace.WriteLine(" AlarmDefinition " + pAlarmDefinition?.Name);
                     if (pAlarmDefinition != null)
                     {
                         string sCameraList = pAlarmDefinition.RelatedCameraList;
@@ -529,8 +563,8 @@ namespace DALTEDOR
                     {
                         sInnerText = " (" + e.InnerException.Message.ToString() + ")";
                     }
-                    Trace.WriteLine("ERROR buildAlarmCamsWindow(String sAlarmId '"+ sAlarmId+ "', String sAlarmDefinitionObjectid '"+ sAlarmDefinitionObjectid+ "', int iShowAlertCam) '"+ iShowAlertCam+"' )\n " + e.Message.ToString() + "\n" + sInnerText);
                 }
+                Trace.WriteLine("ERROR buildAlarmCamsWindow(String sAlarmId '"+ sAlarmId+ "', String sAlarmDefinitionObjectid '"+ sAlarmDefinitionObjectid+ "', int iShowAlertCam) '"+ iShowAlertCam+"' )\n " + e.Message.ToString() + "\n" + sInnerText);
             }
         }
 
@@ -602,7 +636,7 @@ namespace DALTEDOR
                     {
                         pAlarmDefinition = Global.@global.Instance.m_mAlertDefConfDict[sAlarmDefinitionObjectid];
                     }
-                    Trace.WriteLine(" sAlarmEventHeaderTime " + sAlarmEventHeaderTime + " AlarmDefinition " + pAlarmDefinition.Name + " > " + r.State);
+                    Trace.WriteLine(" sAlarmEventHeaderTime " + sAlarmEventHeaderTime + " AlarmDefinition " + pAlarmDefinition?.Name + " > " + r?.State);
                     if (pAlarmDefinition != null)
                     {
                         string sCameraList = pAlarmDefinition.RelatedCameraList;
@@ -1093,7 +1127,10 @@ namespace DALTEDOR
 
                         if (sCameraId != "" && sCameraId != null)
                         {
-                            new VideoOS.Platform.Data.StreamDataSource(cameraToCheck).GetTypes();
+                            if (cameraToCheck != null)
+                            {
+                                new VideoOS.Platform.Data.StreamDataSource(cameraToCheck).GetTypes();
+                            }
                             properties.Add("CameraId", sCameraId);
                             try
                             {
@@ -1214,7 +1251,7 @@ namespace DALTEDOR
                     {
                         if (child.FQID.Kind == VideoOS.Platform.Kind.View && child.FQID.FolderType == VideoOS.Platform.FolderType.UserDefined)
                         {
-                            m_mViewList[currentpath + "^"] = child;
+                            m_mViewList[currentpath + "^" + child.Name] = child;
                         }
                         else
                         {

@@ -341,7 +341,8 @@ namespace DALTEDOR
                         }
 
                         Trace.WriteLine(sCameraIdList[0] + " " + i.ToString() + " " + dtTimestamp.ToString());
-                        // Quadrants 0–2 jump to the timestamp and play forward. The live quadrant
+                        // Quadrants 0–2 jump to the timestamp and play forward, each in its own
+                        // window. The live quadrant
                         // gets no playback command.
                         if (i == 0 || i == 1 || i == 2)
                         {
@@ -359,14 +360,14 @@ namespace DALTEDOR
                             sCommand = "Goto";
                             VideoOS.Platform.ClientControl.Instance.CallOnUiThread(delegate
                             {
-                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }));
+                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }), Data.Window);
                             });
                             Trace.WriteLine(cameraString + " " + sCommand + " " + sTimeStamp.ToString());
 
                             sCommand = "PlayForward";
                             VideoOS.Platform.ClientControl.Instance.CallOnUiThread(delegate
                             {
-                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }));
+                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }), Data.Window);
                             });
 
 
@@ -380,7 +381,7 @@ namespace DALTEDOR
                             sCommand = "PlayStop";
                             VideoOS.Platform.ClientControl.Instance.CallOnUiThread(delegate
                             {
-                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }));
+                                EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }), Data.Window);
                             });
                         }
 

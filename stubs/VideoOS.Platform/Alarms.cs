@@ -213,7 +213,7 @@ namespace VideoOS.Platform.Data
     /// <summary>A camera's recorded streams; there are no recordings here.</summary>
     public class StreamDataSource
     {
-        public StreamDataSource(Item item) { }
+        public StreamDataSource(Item item) { if (item == null) throw new ArgumentNullException("item"); }
         public List<string> GetTypes() { return new List<string>(); }
     }
 }

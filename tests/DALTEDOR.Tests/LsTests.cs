@@ -40,6 +40,8 @@ namespace DALTEDOR.Tests
             gateway.Send("?ALIVE^" + Yard);
             Assert.True(gateway.Ask("?SHOW^0^Overview^4", "*S^" + Yard));
             Assert.Equal(Yard, Cameras(Window("Overview"))[3]);
+            gateway.Send("?SHOW^nomatch^Overview^1");
+            Assert.True(Plugin.WaitFor(() => Cameras(Window("Overview"))[0] == Yard));
         }
 
         [Fact]
@@ -97,8 +99,8 @@ namespace DALTEDOR.Tests
             Assert.Equal("960,540,960,540", string.Join(",", new[] { "Location.X", "Location.Y", "Size.Width", "Size.Height" }.Select(k => live.Properties[k])));
             Assert.Equal(Parking, Cameras(Window("Voralarm"))[0]);
             string printed = Plugin.Printed;
-            Assert.Contains("PlaybackCommand Goto " + Local(1, 9, 59, 40), printed);
-            Assert.Contains("PlaybackCommand PlayStop " + Local(1, 10, 0, 0), printed);
+            Assert.Contains("PlaybackCommand Goto " + Local(1, 9, 59, 40) + " to Floating Window", printed);
+            Assert.Contains("PlaybackCommand PlayStop " + Local(1, 10, 0, 0) + " to Floating Window", printed);
             Assert.True(Plugin.WaitFor(() => Regex.Matches(Plugin.Printed, "ChangeModeCommand ClientPlayback").Count == 3));
             gateway.Send("?CLOSEALERT^");
             Assert.True(Plugin.WaitFor(() => new[] { "Voralarm", "Alarmbild", "Nachalarm", "Livebild" }.All(v => Window(v).Properties["Minimized"] == "True")));
@@ -115,6 +117,12 @@ namespace DALTEDOR.Tests
             gateway.Send("?CLOSEALERT^");
             Assert.True(Plugin.WaitFor(() => window.Properties.ContainsKey("Minimized") && window.Properties["Minimized"] == "True"));
             Assert.Equal(new[] { "" }, Cameras(window));
+            var kept = new[] { Parking };
+            windowAndViewManager.Instance.buildAlarmCamsWindows(kept);
+            windowAndViewManager.Instance.closeAlarmCamsWindows();
+            windowAndViewManager.Instance.buildAlarmCamsWindows(kept);
+            Assert.Equal(new[] { Parking }, kept);
+            Assert.Equal(new[] { Parking }, Cameras(Window("[1x1] Alm")));
         }
 
         [Fact]
