@@ -236,9 +236,9 @@ namespace DALTEDOR
                 }
                 if (m_pIniDaltedor.KeyExists("ListeningPort", "LogicServer"))
                 {
-                    // Int16.Parse throws on an empty or non-numeric ListeningPort. A missing key
+                    // Int32.Parse throws on an empty or non-numeric ListeningPort. A missing key
                     // leaves iPort at 0.
-                    iPort = Int16.Parse(m_pIniDaltedor.Read("ListeningPort", "LogicServer"));
+                    iPort = Int32.Parse(m_pIniDaltedor.Read("ListeningPort", "LogicServer"));
                 }
                 if (DALTEDOR.Global.global.Instance.bLsEnabled)
                 {
@@ -936,8 +936,9 @@ namespace DALTEDOR
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                DALTEDOR.Global.global.Instance.addToErrorLog("CheckChildren(" + parent.Name + ") " + e.Message);
             }
         }
         public void addToLog(string sMessage)

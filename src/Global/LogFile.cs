@@ -60,7 +60,7 @@ namespace DALTEDOR.Global
 		public void shutdown()
 		{
 			m_bShutdown = true;
-			m_pWriteToLogThread.Abort();
+			m_pWriteToLogThread?.Abort();
 			m_bShutdown = true;
 			closeLog();
 		}
@@ -95,6 +95,7 @@ namespace DALTEDOR.Global
 			}
 			catch (Exception)
 			{
+				openLog();
 			}
 			while (!m_bShutdown)
 			{
@@ -105,17 +106,23 @@ namespace DALTEDOR.Global
 					// The queue is drained under the same mutex that addToLog uses, so lines are
 					// written in the order they were queued.
 					m_pQueueMutex.WaitOne();
-					if (m_lQueue.Count > 0)
+					try
 					{
-						while (m_lQueue.Count > 0)
+						if (m_lQueue.Count > 0)
 						{
-							string sLine = m_lQueue[0];
-							m_lQueue.RemoveAt(0);
-							m_pStreamWriter.WriteLine(sLine);
+							while (m_lQueue.Count > 0)
+							{
+								string sLine = m_lQueue[0];
+								m_lQueue.RemoveAt(0);
+								m_pStreamWriter.WriteLine(sLine);
+							}
+							m_pStreamWriter.Flush();
 						}
-						m_pStreamWriter.Flush();
 					}
-					m_pQueueMutex.ReleaseMutex();
+					finally
+					{
+						m_pQueueMutex.ReleaseMutex();
+					}
 					if (m_bShutdown)
 						break;
 				}
@@ -155,14 +162,20 @@ namespace DALTEDOR.Global
 			if (File.Exists(m_sFilePathName) && new FileInfo(m_sFilePathName).Length > m_iLogFileSizeMB * 1024 * 1024)
 			{
 				closeLog();
-				clearLogFiles(m_sFilePath, m_sFileName, m_iLogFileCount);
-				openLog();
+				try
+				{
+					clearLogFiles(m_sFilePath, m_sFileName, m_iLogFileCount);
+				}
+				finally
+				{
+					openLog();
+				}
 			}
 		}
 
 		public void closeLog()
 		{
-			m_pStreamWriter.Close();
+			m_pStreamWriter?.Close();
 		}
 
 		/// <summary>
