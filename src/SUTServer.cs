@@ -140,7 +140,7 @@ namespace DALTEDOR
             }
             finally
             {
-                if (m_pUdpListener != null)
+                if (m_pUdpListener != null && !m_bShutdown)
                 {
                     Global.@global.Instance.addToErrorLog("SUT-RX -> Restart Listener !");
                     Global.@global.Instance.m_bListeneriszu = true;

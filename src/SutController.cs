@@ -84,7 +84,7 @@ namespace DALTEDOR
             if (m_pIniSut != null)
             {
                 if (m_pIniSut.KeyExists("ListeningPort", "SUT"))
-                    iListeningPort = Int16.Parse(m_pIniSut.Read("ListeningPort", "SUT"));
+                    iListeningPort = Int32.Parse(m_pIniSut.Read("ListeningPort", "SUT"));
 
                 if (iListeningPort < 1)
                     iListeningPort = 7000;
@@ -205,6 +205,7 @@ namespace DALTEDOR
 
             if (m_pLicServer != null)
                 m_pLicServer.shutdown();
+            GC.SuppressFinalize(this);
         }
         #endregion
 
@@ -1169,6 +1170,8 @@ namespace DALTEDOR
                             callEvent(sCameraObjectId);
                         else if (sButtonType.ToUpper() == "K") 
                             showCamera(iButton, false, sCameraObjectId);
+                        else if (sButtonType.ToUpper() == "P" && !global.Instance.m_mPosList.ContainsKey(sCameraObjectId))
+                            sendTemp2sut("Keine Pos.: " + Convert.ToString(iButton), 1000);
                         else if (sButtonType.ToUpper() == "P")
                         {
                             VideoOS.Platform.Item Pos = global.Instance.m_mPosList[sCameraObjectId];
@@ -1698,7 +1701,7 @@ namespace DALTEDOR
                 }
                 if (schieb_3)
                 {
-                    cSpacer[0] = SCHIEB_3;
+                    cSpacer = new byte[] { SCHIEB_3 };
                     spacerLaenge = 1;
                 }
 

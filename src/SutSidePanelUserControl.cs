@@ -184,25 +184,27 @@ namespace DALTEDOR
 
                             
                             // An entry needs at least three underscore-separated parts to be
-                            // shown. Part 0 is the type letter and part 2 is the name; the
-                            // ObjectId and ParentId are never shown.
+                            // shown. Part 0 is the type letter and the parts from 2 on are the
+                            // name, which may hold '_', up to the ParentId that ends a position;
+                            // the ObjectId and ParentId are never shown.
                             if (strButton != "" || strNumBlock != "")
                             {
                                 //laden
                                 string[] strArray = strButton.Split('_');
                                 if (strArray.Length > 2)
                                 {
+                                    string sName = string.Join("_", strArray, 2, strArray.Length - (strArray[0] == "P" && strArray.Length > 3 ? 3 : 2));
                                     if (strNumBlock != "")
                                     {
                                         button1.Text = strArray[0] + " " + strNumBlock;
 
-                                        toolTip.SetToolTip(button1, strArray[0] + " " + strArray[2] + " [" + strNumBlock + "]");
+                                        toolTip.SetToolTip(button1, strArray[0] + " " + sName + " [" + strNumBlock + "]");
                                     }
                                     else
                                     {
                                         button1.Text = strArray[0];
 
-                                        toolTip.SetToolTip(button1, strArray[0] + " " + strArray[2]);
+                                        toolTip.SetToolTip(button1, strArray[0] + " " + sName);
                                     }
 
                                     
@@ -616,6 +618,7 @@ namespace DALTEDOR
                             m_pIniSut.Write(Convert.ToString(iButton), "E_" + oItem.FQID.ObjectId.ToString() + "_" + oItem.Name, "Buttons");
                         }
                     }
+                    oForm.Dispose();
                 }
 
             }
@@ -672,6 +675,7 @@ namespace DALTEDOR
                         }
 
                     }
+                    oForm.Dispose();
                 }
 
 
@@ -732,6 +736,7 @@ namespace DALTEDOR
                         }
 
                     }
+                    oForm.Dispose();
                 }
 
 

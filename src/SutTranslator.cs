@@ -179,6 +179,7 @@ namespace DALTEDOR {
                                     if (copmlete_out) { Global.@global.Instance.addToLog("PTZ STOPP:" + befehl.ToString() + term_kamera.ToString()); }
                                     PTZ_Kommando(befehl.ToString() + term_kamera.ToString(), terminal);
                                     term_pt_befehl = ' ';
+                                    term_zoom_befehl = ' ';
                                 }
                             }
                             m_pSutController.m_bEingabe_pos = false;
@@ -339,7 +340,7 @@ namespace DALTEDOR {
                                 //--
                                 if ((term_joy_tilt == 0) && (term_joy_pan == 0))
                                 {
-                                    if ((term_pt_befehl != ' ') || (term_pt_befehl != 'P'))
+                                    if ((term_pt_befehl != ' ') && (term_pt_befehl != 'P'))
                                     {
                                         befehl = 'T';
                                         term_pt_befehl = ' ';

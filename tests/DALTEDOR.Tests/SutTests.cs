@@ -219,6 +219,10 @@ namespace DALTEDOR.Tests
                 d.Shows("Parking");
                 d.Select(3);
                 d.Shows("   -   -   -");
+                d.Mark();
+                d.Press(B7);
+                d.Shows("# 7 unbelegt !");
+                d.Shows("   -   -   -");
                 Configuration.Instance.GetItem(new Guid("e0000000-0000-0000-0000-000000000001"), Kind.TriggerEvent).Name = "Door forced at the gate";
                 d.Press(B5);
                 d.Shows("! Door forced at");
@@ -357,8 +361,6 @@ namespace DALTEDOR.Tests
                 if (_stopped || _host == null) return;
                 _stopped = true;
                 _host.Stop();
-                // The client runs one plug-in per process: keep a stopped controller's finalizer from clearing the next one's camera.
-                GC.SuppressFinalize(Controller);
             }
 
             public void Dispose()
