@@ -148,19 +148,19 @@ namespace DALTEDOR
                 int Width = imageViewerAddOn.Size.Width;
                 int Height = imageViewerAddOn.Size.Height;
                 System.Diagnostics.Trace.WriteLine("imageViewerAddOn: LocX " + X + " locY " + Y + " SizeX " + Width + " SizeY " + Height);
-                int Height_combi = 0;
-                int Width_combi = 0;
+                int window_Height = 0;
+                int window_Width = 0;
                 int X_count = 0;
                 int Y_count = 0;
-                int X_height = 0;
-                int Y_width = 0;
+                int n_columns = 0;
+                int n_rows = 0;
                 bool bXChanged = false;
                 bool bYChanged = false;
                 bool bEqual = false;
-                int calc_height = 0;
                 int calc_width = 0;
-                int item_X = 0;
+                int calc_height = 0;
                 int item_Y = 0;
+                int item_X = 0;
                 int item_Count = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout.Count<System.Drawing.Rectangle>();
                 int valid_Count = item_Count;
                 // Zero or negative sized rectangles are only counted out; the scan below still
@@ -173,13 +173,13 @@ namespace DALTEDOR
                     }
                 }
                 item_Count = valid_Count;
-                // X_height ends as the tile count of the first row, Y_width as the row count. For
-                // a 2x2 view with tiles at (0,0), (500,0), (0,500), (500,500): X_height 2, Y_width
+                // n_columns ends as the tile count of the first row, n_rows as the row count. For
+                // a 2x2 view with tiles at (0,0), (500,0), (0,500), (500,500): n_columns 2, n_rows
                 // 2.
                 for (int i_layout = 0; i_layout < item_Count; i_layout++)
                 {
                     bEqual = false;
-                    if (X_count > imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X && !bXChanged && X_height > 0)
+                    if (X_count > imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X && !bXChanged && n_columns > 0)
                     {
                         bXChanged = true;
                     }
@@ -187,18 +187,18 @@ namespace DALTEDOR
                     {
                         bEqual = true;
                         X_count = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X; //start new row
-                        X_height++;
+                        n_columns++;
                     }//count columns per row
 
-                    if (Y_count >= imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y && !bYChanged && Y_width > 0 && !bEqual)
+                    if (Y_count >= imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y && !bYChanged && n_rows > 0 && !bEqual)
                     {
                         bYChanged = true;
-                        Y_width++;
+                        n_rows++;
                     }
                     if (Y_count < imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y && !bEqual)
                     {
                         Y_count = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y;
-                        Y_width++;
+                        n_rows++;
                     }
 
                 }
@@ -219,58 +219,56 @@ namespace DALTEDOR
 
                 if (b_squarMatrix == true)
                 {
-                    // Names as they stand: calc_height holds the total tile width across a row,
-                    // calc_width the total tile height down a column.
-                    calc_height = imageViewerAddOn.Size.Width * X_height;
-                    calc_width = imageViewerAddOn.Size.Height * Y_width;
+                    calc_width = imageViewerAddOn.Size.Width * n_columns;
+                    calc_height = imageViewerAddOn.Size.Height * n_rows;
 
                     // Int16.Parse throws on values above 32767 or non-numeric text, which ends the
                     // drop in the catch below.
                     foreach (System.Collections.Generic.KeyValuePair<string, string> property in imageViewerAddOn.WindowInformation.Window.Properties)
                     {
                         if (property.Key == "Size.Width")
-                            Width_combi = Int16.Parse(property.Value);
+                            window_Width = Int16.Parse(property.Value);
                         if (property.Key == "Size.Height")
-                            Height_combi = Int16.Parse(property.Value);
+                            window_Height = Int16.Parse(property.Value);
                     }
 
-                    // item_X is the leftover window height after tiles and 2 px per row, item_Y
+                    // item_Y is the leftover window height after tiles and 2 px per row, item_X
                     // the leftover width after 3 px per column; e.g. width 1600 with two 790 px
                     // tiles gives 1600 - 1580 - 6 = 14.
-                    item_X = Height_combi - calc_width - Y_width * 2;
-                    item_Y = Width_combi - calc_height - X_height * 3;
+                    item_Y = window_Height - calc_height - n_rows * 2;
+                    item_X = window_Width - calc_width - n_columns * 3;
 
-                    int mouse_X = imageViewerAddOn.Location.X - item_Y + (imageViewerAddOn.PaintLocation.X / 2 + imageViewerAddOn.Size.Width / 16); //somehow paintlocation is missing a small amount of imageContent...
-                    int mouse_Y = imageViewerAddOn.Location.Y - item_X + (imageViewerAddOn.PaintLocation.Y / 2 + imageViewerAddOn.Size.Height / 18);
-                    int irow1 = 0;
+                    int mouse_X = imageViewerAddOn.Location.X - item_X + (imageViewerAddOn.PaintLocation.X / 2 + imageViewerAddOn.Size.Width / 16); //somehow paintlocation is missing a small amount of imageContent...
+                    int mouse_Y = imageViewerAddOn.Location.Y - item_Y + (imageViewerAddOn.PaintLocation.Y / 2 + imageViewerAddOn.Size.Height / 18);
                     int icol1 = 0;
-                    int misxMouse_X = mouse_X;
+                    int irow1 = 0;
+                    int rowStartMouse_X = mouse_X;
                     // Walks tiles in layout order, shifting the point by a growing border
                     // allowance per column and per row before scaling it into view coordinates.
                     for (int i_layout = 0; i_layout < item_Count; i_layout++)
                     {
-                        mouse_X += irow1 * 3;
-                        if (irow1 < X_height)
+                        mouse_X += icol1 * 3;
+                        if (icol1 < n_columns)
                         {
-                            irow1++; //new row
+                            icol1++; //next column
                         }
 
                         else
                         {
-                            irow1 = 0; //new row
-                            mouse_X = misxMouse_X;
-                            icol1++;
-                            mouse_Y += 2 * icol1; // add border height
+                            icol1 = 0; //new row
+                            mouse_X = rowStartMouse_X;
+                            irow1++;
+                            mouse_Y += 2 * irow1; // add border height
                         }
-                        int x_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X;
-                        int x1_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width;
-                        int y_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y;
-                        int y1_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height;
+                        int tile_left = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X;
+                        int tile_right = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width;
+                        int tile_top = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y;
+                        int tile_bottom = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height;
                         int new_x = mouse_X * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width / imageViewerAddOn.Size.Width;
                         int new_y = mouse_Y * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height / imageViewerAddOn.Size.Height;
                         // Edges count as inside, so a point on a shared edge goes to the lower
                         // index; n_tile is 1-based and stays 0 when no tile matches.
-                        if (new_x >= x_update && new_x <= x1_update && new_y >= y_update && new_y <= y1_update)
+                        if (new_x >= tile_left && new_x <= tile_right && new_y >= tile_top && new_y <= tile_bottom)
                         {
                             n_tile = i_layout + 1;
                             break;
@@ -283,13 +281,13 @@ namespace DALTEDOR
                     // position itself as the point.
                     for (int i_layout = 0; i_layout < imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout.Count<System.Drawing.Rectangle>(); i_layout++)
                     {
-                        int x_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X;
-                        int x1_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width;
-                        int y_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y;
-                        int y1_update = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height;
+                        int tile_left = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X;
+                        int tile_right = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].X + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width;
+                        int tile_top = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y;
+                        int tile_bottom = imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Y + imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height;
                         int new_x = imageViewerAddOn.Location.X * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Width / imageViewerAddOn.Size.Width;
                         int new_y = imageViewerAddOn.Location.Y * imageViewerAddOn.WindowInformation.ViewAndLayoutItem.Layout[i_layout].Height / imageViewerAddOn.Size.Height;
-                        if (new_x >= x_update && new_x <= x1_update && new_y >= y_update && new_y <= y1_update)
+                        if (new_x >= tile_left && new_x <= tile_right && new_y >= tile_top && new_y <= tile_bottom)
                         {
                             n_tile = i_layout + 1;
                             break;
