@@ -101,17 +101,17 @@ namespace DALTEDOR
         private void startTXTimer()
         {
             TXTimer = new System.Timers.Timer(200);
-            TXTimer.Elapsed += new ElapsedEventHandler(OnTestTimedEvent);
+            TXTimer.Elapsed += new ElapsedEventHandler(OnTXTimedEvent);
             TXTimer.AutoReset = true;
             TXTimer.Enabled = true;
         }
         //**************************************************************************************
-        private void OnTestTimedEvent(Object source, ElapsedEventArgs e)
+        private void OnTXTimedEvent(Object source, ElapsedEventArgs e)
         {
-            OnTestEvent();
+            OnTXEvent();
         }
         //**************************************************************************************
-        private void OnTestEvent()
+        private void OnTXEvent()
         {
             string sDarkTX = Interlocked.Exchange(ref Global.@global.Instance.m_sDarkTX, "");
             if (sDarkTX != "")
@@ -351,7 +351,7 @@ namespace DALTEDOR
                 {
                     foreach (var pair in Global.@global.Instance.m_mCameraList)
                     {
-                        send(pair.Value.Name + " (" + pair.Key.ToString() + ")");
+                        send(pair.Value.Name + " (" + pair.Key + ")");
                     }
                 }
 
@@ -371,7 +371,7 @@ namespace DALTEDOR
                             {
                                 s = s + element + " ";
                             }
-                            send(pair.Key.ToString() + "(" + pair.Value.FQID.ObjectId.ToString() + ") " + pair.Value.GetChildren().Count() + "\n");
+                            send(pair.Key + "(" + pair.Value.FQID.ObjectId.ToString() + ") " + pair.Value.GetChildren().Count() + "\n");
                         }
                     }
                     catch (System.Exception e) { }
@@ -483,7 +483,7 @@ namespace DALTEDOR
             {
                 if (Global.@global.Instance.m_ciTempGroupItem == null)
                 {
-                    Global.@global.Instance.m_ciTempGroupItem = (VideoOS.Platform.ConfigItem)ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR");
+                    Global.@global.Instance.m_ciTempGroupItem = ClientControl.Instance.CreateTemporaryGroupItem("DALTEDOR");
                 }
                 if (m_ciGroupItemNew == null)
                 {
@@ -518,9 +518,9 @@ namespace DALTEDOR
                         {
                             p = new String[i];
                             int n = 0;
-                            foreach (Reference referenca in rl)
+                            foreach (Reference reference in rl)
                             {
-                                p[n++] = referenca.FQID.ObjectId.ToString();
+                                p[n++] = reference.FQID.ObjectId.ToString();
                             }
                         }
                     }
@@ -561,10 +561,10 @@ namespace DALTEDOR
                 {
                     if (e.InnerException.Message != null)
                     {
-                        sInnerText = " (" + e.InnerException.Message.ToString() + ")";
+                        sInnerText = " (" + e.InnerException.Message + ")";
                     }
                 }
-                Trace.WriteLine("ERROR buildAlarmCamsWindow(String sAlarmId '"+ sAlarmId+ "', String sAlarmDefinitionObjectid '"+ sAlarmDefinitionObjectid+ "', int iShowAlertCam) '"+ iShowAlertCam+"' )\n " + e.Message.ToString() + "\n" + sInnerText);
+                Trace.WriteLine("ERROR buildAlarmCamsWindow(String sAlarmId '"+ sAlarmId+ "', String sAlarmDefinitionObjectid '"+ sAlarmDefinitionObjectid+ "', int iShowAlertCam) '"+ iShowAlertCam+"' )\n " + e.Message + "\n" + sInnerText);
             }
         }
 
@@ -608,7 +608,7 @@ namespace DALTEDOR
                 }
                 catch (Exception e)
                 {
-                    Trace.WriteLine("Error Exception Getting Alarm " + e.Message.ToString());
+                    Trace.WriteLine("Error Exception Getting Alarm " + e.Message);
                 }
 
                 p = new String[0];
@@ -621,9 +621,9 @@ namespace DALTEDOR
                 {
                     p = new String[i];
                     int n = 0;
-                    foreach (Reference referenca in rl)
+                    foreach (Reference reference in rl)
                     {
-                        p[n++] = referenca.FQID.ObjectId.ToString();
+                        p[n++] = reference.FQID.ObjectId.ToString();
                     }
                 }
                 else
@@ -673,7 +673,7 @@ namespace DALTEDOR
             }
             catch (System.Exception e)
             {
-                Trace.WriteLine("ERROR buildQuadAlarmWindow(" + sAlarmId + "(sAlarmId) " + sAlarmDefinitionObjectid + "(sAlarmDefinitionObjectid) " + e.Message.ToString());
+                Trace.WriteLine("ERROR buildQuadAlarmWindow(" + sAlarmId + "(sAlarmId) " + sAlarmDefinitionObjectid + "(sAlarmDefinitionObjectid) " + e.Message);
             }
         }
 
@@ -871,7 +871,7 @@ namespace DALTEDOR
                         Trace.WriteLine(e.ToString());
                     }
 
-                    Item i = Configuration.Instance.GetItemsByKind(Kind.Screen).FirstOrDefault<Item>();
+                    Item itemScreen = Configuration.Instance.GetItemsByKind(Kind.Screen).FirstOrDefault<Item>();
 
                     VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayout1x1 = (VideoOS.Platform.Client.ViewAndLayoutItem)m_ciGroupItemNew.AddChild(name, Kind.View, FolderType.UserDefined);
                     m_mViewAndLayoutItems[name] = pViewAndLayout1x1;
@@ -897,9 +897,9 @@ namespace DALTEDOR
 
                     MultiWindowCommandData pMultiWindowCommandData;
                     pMultiWindowCommandData = new MultiWindowCommandData();
-                    if (i != null)
+                    if (itemScreen != null)
                     {
-                        pMultiWindowCommandData.Screen = i.FQID;
+                        pMultiWindowCommandData.Screen = itemScreen.FQID;
                     }
                     pMultiWindowCommandData.Window = itemWindowSource.FQID;
                     pMultiWindowCommandData.View = viewTemp.FQID;
@@ -913,16 +913,15 @@ namespace DALTEDOR
 
                     pMultiWindowCommandData.PlaybackSupportedInFloatingWindow = false;
 
-                    Collection<object> list1 = new Collection<object>();
-                    list1 = SendMessageOnUiThread(new Message(MessageId.SmartClient.MultiWindowCommand, pMultiWindowCommandData));
+                    Collection<object> list1 = SendMessageOnUiThread(new Message(MessageId.SmartClient.MultiWindowCommand, pMultiWindowCommandData));
 
                     if (list1.Count() > 0)
                     {
                         bShowedCamera = true;
                         FQID retFQID = list1[0] as FQID;
-                        if (i != null)
+                        if (itemScreen != null)
                         {
-                            m_dWindowFQIDscreenFQID[retFQID] = i.FQID;
+                            m_dWindowFQIDscreenFQID[retFQID] = itemScreen.FQID;
                         }
 
                         m_dNameWindowFQID[name] = retFQID;
@@ -1042,22 +1041,22 @@ namespace DALTEDOR
                 bool bignore = false;
                 try
                 {
-                    string xx = sViewObjectId + iViewField.ToString();
-                    if (Global.@global.Instance.m_View_Camera.ContainsKey(xx))
+                    string sViewFieldKey = sViewObjectId + iViewField.ToString();
+                    if (Global.@global.Instance.m_View_Camera.ContainsKey(sViewFieldKey))
                     {
-                        if (Global.@global.Instance.m_View_Camera[xx] == sCameraObjectId)
+                        if (Global.@global.Instance.m_View_Camera[sViewFieldKey] == sCameraObjectId)
                         {
                             return;
                         }
                         else
                         {
-                            Global.@global.Instance.m_View_Camera[xx] = sCameraObjectId;
+                            Global.@global.Instance.m_View_Camera[sViewFieldKey] = sCameraObjectId;
                             bignore = true;
                         }
                     }
                     if (!bignore)
                     {
-                        Global.@global.Instance.m_View_Camera.Add(xx, sCameraObjectId);
+                        Global.@global.Instance.m_View_Camera.Add(sViewFieldKey, sCameraObjectId);
                     }
 
                     bignore = false;
@@ -1086,7 +1085,6 @@ namespace DALTEDOR
                 {
                     if (viewToCheck != null)
                     {
-                        int i1 = viewToCheck.GetChildren().Count();
                         if (viewToCheck.GetChildren().Count() <= iViewField)
                         {
                             iViewField = viewToCheck.GetChildren().Count();
@@ -1099,7 +1097,7 @@ namespace DALTEDOR
                             {
                                 if (!bignore)
                                 {
-                                    if (x.Key.ToString() == sCameraObjectId || x.Value.Name.ToLower().StartsWith(sCameraObjectId.ToLower()))
+                                    if (x.Key == sCameraObjectId || x.Value.Name.ToLower().StartsWith(sCameraObjectId.ToLower()))
                                     {
                                         cameraToCheck = x.Value;
                                         sCameraId = cameraToCheck.FQID.ObjectId.ToString();
@@ -1112,13 +1110,13 @@ namespace DALTEDOR
                 }
                 catch (System.Exception e) { }
 
-                VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayoput = null;
+                VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayout = null;
                 Dictionary<string, string> properties = new Dictionary<string, string>();
                 if (itemWindow != null && viewToCheck != null && iViewField > 0)
                 {
                     try
                     {
-                        pViewAndLayoput = (VideoOS.Platform.Client.ViewAndLayoutItem)viewToCheck;
+                        pViewAndLayout = (VideoOS.Platform.Client.ViewAndLayoutItem)viewToCheck;
                         if (sCameraId == "" && Global.@global.Instance.m_sDarkCamera != "leer")
                         {
                             sCameraId = Global.@global.Instance.m_sDarkCamera;
@@ -1136,7 +1134,7 @@ namespace DALTEDOR
                             {
                                 ClientControl.Instance.CallOnUiThread(delegate ()
                                 {
-                                    pViewAndLayoput.InsertBuiltinViewItem(iViewField - 1, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
+                                    pViewAndLayout.InsertBuiltinViewItem(iViewField - 1, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
                                 });
                             }
                             catch (System.Threading.ThreadAbortException e)
@@ -1157,7 +1155,7 @@ namespace DALTEDOR
                             {
                                 ClientControl.Instance.CallOnUiThread(delegate ()
                                 {
-                                    pViewAndLayoput.InsertBuiltinViewItem(iViewField - 1, VideoOS.Platform.Client.ViewAndLayoutItem.EmptyBuiltinId, properties);
+                                    pViewAndLayout.InsertBuiltinViewItem(iViewField - 1, VideoOS.Platform.Client.ViewAndLayoutItem.EmptyBuiltinId, properties);
                                 }
                                 );
                             }

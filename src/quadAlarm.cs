@@ -40,7 +40,7 @@ namespace DALTEDOR
         private FQID[] m_aFQIDs = new FQID[4];
         string[] m_saCameraIdListActual = new string[0];
         string m_sTimeStampActual = "";
-        MultiWindowCommandData m_RecherecheDataActual;
+        MultiWindowCommandData m_RechercheDataActual;
         bool m_bStartLast = false;
         int preSecondsActual;
         int postSecondsActual;
@@ -145,7 +145,7 @@ namespace DALTEDOR
             {
                 // An empty camera list throws here and ends in the catch below, as does an
                 // unparsable timestamp.
-                Trace.WriteLine(sCameraIdList[0] + " " + sTimeStamp.ToString());
+                Trace.WriteLine(sCameraIdList[0] + " " + sTimeStamp);
                 DateTime dtStamp = DateTime.Parse(sTimeStamp);
                 DateTime dtTimestamp = dtStamp;
                 
@@ -362,7 +362,7 @@ namespace DALTEDOR
                             {
                                 EnvironmentManager.Instance.SendMessage(new Message(VideoOS.Platform.Messaging.MessageId.SmartClient.PlaybackCommand, new PlaybackCommandData { Command = sCommand, DateTime = dtTimestamp, Speed = 1 }), Data.Window);
                             });
-                            Trace.WriteLine(cameraString + " " + sCommand + " " + sTimeStamp.ToString());
+                            Trace.WriteLine(cameraString + " " + sCommand + " " + sTimeStamp);
 
                             sCommand = "PlayForward";
                             VideoOS.Platform.ClientControl.Instance.CallOnUiThread(delegate
@@ -390,7 +390,7 @@ namespace DALTEDOR
                         bFound = true;
                     }
                     // Stored so the next call can detect the same list or a new timestamp.
-                    m_RecherecheDataActual = Data;
+                    m_RechercheDataActual = Data;
                     m_saCameraIdListActual = sCameraIdList;
                     m_sTimeStampActual = sTimeStamp;
                 }
