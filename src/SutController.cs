@@ -481,7 +481,7 @@ namespace DALTEDOR
         private System.Threading.Timer m_pPosTimer;
         System.Threading.TimerCallback m_fPosTimerFunction;
         bool bWaitForPos;
-        bool bbForceHomePos = false;
+        bool bForceHomePos = false;
 
         //Alarms | https://doc.developer.milestonesys.com/html/index.html?base=integrationtopics/alarmintegration/alarmintegration_start.html&tree=tree_main_samples_briefcasesdk_alarmfilter_subprogram.html
         public bool m_bNumBlock;
@@ -606,7 +606,7 @@ namespace DALTEDOR
                 m_pPosTimer = null;
                 bWaitForPos = false;
             }
-            bbForceHomePos = true;
+            bForceHomePos = true;
             prPtzPos();
         }
         #endregion
@@ -662,7 +662,7 @@ namespace DALTEDOR
                 send2sut("Eingabe:    ", true, false, true);
                 return;
             }
-            else if ((m_iEingabe == 0) && (bbForceHomePos == false))
+            else if ((m_iEingabe == 0) && (bForceHomePos == false))
             {
                 // timer
                 bWaitForPos = true;
@@ -671,12 +671,12 @@ namespace DALTEDOR
                   {
                       onPosTimer();
                   }, null,
-                                                   (Int32)(500),  // normal
+                                                   500,  // normal
                                                    System.Threading.Timeout.Infinite);
                 return;
             }
 
-            bbForceHomePos = false;
+            bForceHomePos = false;
             bool bPositionFound = false;
             VideoOS.Platform.Item pCamera = global.Instance.m_pCurrentCamera;
             if (pCamera != null)
@@ -911,7 +911,6 @@ namespace DALTEDOR
         /// <param name="iButton"></param>
         public void buttonPressed(int iButton)
         {
-            iButton = Convert.ToInt32(iButton);
             if ((LicOk == false) && (m_iDemoSeconds <= 0))
                 return;
             if (iButton == 32)  // camera with return
@@ -1005,7 +1004,7 @@ namespace DALTEDOR
             bool bEvent = false;
             if ((m_bNumBlock == true) && global.Instance.isNumBlock(iButton))
             {
-                if (global.Instance.getNumFromNumBlock(iButton) == 10)
+                if (global.Instance.getNumFromNumBlock(iButton) == (int)enumButtonNum.numStern)
                 {
                     string kommando="";
                     // event special 991 = first alarms, 992 = last alarms (max. 100)
@@ -1084,7 +1083,7 @@ namespace DALTEDOR
                     m_bEingabe_mode = false;
                     bEvent = true;
                 }
-                else if (global.Instance.getNumFromNumBlock(iButton) == 11)
+                else if (global.Instance.getNumFromNumBlock(iButton) == (int)enumButtonNum.numRaute)
                 {
                     m_iEingabe = 0;
                     send2sut("   ", false, true);
@@ -1092,17 +1091,17 @@ namespace DALTEDOR
                 }
                 else  // 0 - 9
                 {
-                    int iButtonBla = global.Instance.getNumFromNumBlock(iButton);
+                    int iButtonDigit = global.Instance.getNumFromNumBlock(iButton);
                     if (m_iEingabe >= 100)
                     { 
-                        m_iEingabe = iButtonBla;
+                        m_iEingabe = iButtonDigit;
                         send2sut("  " + m_iEingabe.ToString(), false, true, true);
                         return;
                     }
                     if (m_iEingabe > 0)
                     {
                         string sZero = "";
-                        m_iEingabe = m_iEingabe * 10 + iButtonBla;
+                        m_iEingabe = m_iEingabe * 10 + iButtonDigit;
 
                         if (m_iEingabe < 10)
                             sZero = "  ";
@@ -1120,7 +1119,7 @@ namespace DALTEDOR
                         m_bEingabe_mode = true;
                         send2sut("Eingabe:    ", true, false, true);
                     }
-                    m_iEingabe = iButtonBla;
+                    m_iEingabe = iButtonDigit;
                     send2sut(m_iEingabe.ToString(), false, true, true);
                     return;
                 }
@@ -1194,9 +1193,9 @@ namespace DALTEDOR
                             if (iViewField < 0)
                                 iViewField = 0;
 
-                            VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayoput = null;
+                            VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayout = null;
                             Dictionary<string, string> properties = new Dictionary<string, string>();
-                            pViewAndLayoput = (VideoOS.Platform.Client.ViewAndLayoutItem)global.Instance.ActiveLayout;
+                            pViewAndLayout = (VideoOS.Platform.Client.ViewAndLayoutItem)global.Instance.ActiveLayout;
                             global.Instance.addToLog("Layout: " + global.Instance.ActiveLayout.Name);
 
                             global.Instance.bDark = false;
@@ -1204,7 +1203,7 @@ namespace DALTEDOR
                             properties.Add("CameraId", sEventName);
                             ClientControl.Instance.CallOnUiThread(delegate
                             {
-                                pViewAndLayoput.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
+                                pViewAndLayout.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
                             });
                             if ((new VideoOS.Platform.Messaging.Message(VideoOS.Platform.Messaging.MessageId.SmartClient.SetSelectedViewItemCommand, new VideoOS.Platform.Messaging.SetSelectedViewItemData() { LayoutIndex = iViewField, MoveCommand = "Index" })) != null)
                             {
@@ -1286,9 +1285,9 @@ namespace DALTEDOR
             if (iViewField < 0)
                 iViewField = 0;
 
-            VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayoput = null;
+            VideoOS.Platform.Client.ViewAndLayoutItem pViewAndLayout = null;
             Dictionary<string, string> properties = new Dictionary<string, string>();
-            pViewAndLayoput = (VideoOS.Platform.Client.ViewAndLayoutItem)global.Instance.ActiveLayout;
+            pViewAndLayout = (VideoOS.Platform.Client.ViewAndLayoutItem)global.Instance.ActiveLayout;
             global.Instance.addToLog("Layout: " + global.Instance.ActiveLayout.Name);
 
             global.Instance.bDark = false;
@@ -1314,7 +1313,7 @@ namespace DALTEDOR
                 {
                     ClientControl.Instance.CallOnUiThread(delegate
                     {
-                        pViewAndLayoput.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.EmptyBuiltinId, properties);
+                        pViewAndLayout.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.EmptyBuiltinId, properties);
                     });
                 }
                 catch (System.Threading.ThreadAbortException e)
@@ -1397,10 +1396,10 @@ namespace DALTEDOR
                     properties.Add("CameraId", sCameraObjectId);
                     try
                     {
-                        global.Instance.addToLog("-> View Id:"+ pViewAndLayoput.FQID.ToString());
+                        global.Instance.addToLog("-> View Id:"+ pViewAndLayout.FQID.ToString());
                         ClientControl.Instance.CallOnUiThread(delegate
                         {
-                            pViewAndLayoput.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
+                            pViewAndLayout.InsertBuiltinViewItem(iViewField, VideoOS.Platform.Client.ViewAndLayoutItem.CameraBuiltinId, properties);
                         });
                     }
                     catch (System.Threading.ThreadAbortException e)
@@ -1510,14 +1509,13 @@ namespace DALTEDOR
                 VideoOS.Platform.Item Window = Windows[i];
                 if (Window.HasChildren != VideoOS.Platform.HasChildren.No)
                 {
-                    foreach (Item Views in Window.GetChildren())
+                    foreach (Item Layout in Window.GetChildren())
                     {
-                        List<VideoOS.Platform.Item> Layouts = Views.GetChildren();
-                        foreach (VideoOS.Platform.Item Layout in Layouts)
+                        List<VideoOS.Platform.Item> Views = Layout.GetChildren();
+                        foreach (VideoOS.Platform.Item View in Views)
                         {
-                            if ((global.Instance.ActiveField != null) && (Layout.FQID.ObjectId == global.Instance.ActiveField.FQID.ObjectId))
+                            if ((global.Instance.ActiveField != null) && (View.FQID.ObjectId == global.Instance.ActiveField.FQID.ObjectId))
                             {
-                                int iLayout = Layouts.FindIndex(f => f.FQID.ObjectId == global.Instance.ActiveField.FQID.ObjectId);
                                 iWindow = i;
                             }
                         }
@@ -1612,7 +1610,7 @@ namespace DALTEDOR
                    {
                        onDisplayTimer();
                    }, null,
-                                                    (Int32)(delay),  // normal
+                                                    delay,  // normal
                                                     System.Threading.Timeout.Infinite);
             bWaitForDisplay = false;
             send2sut(sSutDisplay,bRight,false, force_tx);

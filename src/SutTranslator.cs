@@ -129,7 +129,7 @@ namespace DALTEDOR {
         {
             Funktionen funktionen = new Funktionen();
 
-            bool copmlete_out = true;
+            bool complete_out = true;
 
             char befehl = 'a';
 
@@ -176,7 +176,7 @@ namespace DALTEDOR {
                                 if ((m_pSutController.m_bEingabe_pos == false) && (term_kamera > 0))
                                 {
                                     befehl = 'T';
-                                    if (copmlete_out) { Global.@global.Instance.addToLog("PTZ STOPP:" + befehl.ToString() + term_kamera.ToString()); }
+                                    if (complete_out) { Global.@global.Instance.addToLog("PTZ STOPP:" + befehl.ToString() + term_kamera.ToString()); }
                                     PTZ_Kommando(befehl.ToString() + term_kamera.ToString(), terminal);
                                     term_pt_befehl = ' ';
                                     term_zoom_befehl = ' ';
@@ -267,7 +267,7 @@ namespace DALTEDOR {
                             {
                                 if (befehl != 'a')
                                 {
-                                    if (copmlete_out) { Global.@global.Instance.addToLog("PTZ FixSpeed:" + befehl.ToString() + term_kamera.ToString()); }
+                                    if (complete_out) { Global.@global.Instance.addToLog("PTZ FixSpeed:" + befehl.ToString() + term_kamera.ToString()); }
                                     PTZ_Kommando(befehl.ToString() + term_kamera.ToString(), terminal);
                                 }
                             }
@@ -394,12 +394,12 @@ namespace DALTEDOR {
                                 if ((befehl == 'a') && (term_joy_pan == 0) && (term_joy_tilt == 0) && (term_pt_befehl > '\0'))
                                 {
                                     befehl = 'T';
-                                    if (copmlete_out) { Global.@global.Instance.addToLog("STOPP"+ KameraPTZ[term_kamera]); }
+                                    if (complete_out) { Global.@global.Instance.addToLog("STOPP"+ KameraPTZ[term_kamera]); }
                                 }
 
                                 if (befehl != 'a')
                                 {
-                                    if (copmlete_out) { Global.@global.Instance.addToLog("PTZ Variable Speed:" + befehl.ToString() + term_kamera.ToString()); }
+                                    if (complete_out) { Global.@global.Instance.addToLog("PTZ Variable Speed:" + befehl.ToString() + term_kamera.ToString()); }
                                     // Appends the levels as "H<pan>V<tilt>". PTZ_Kommando reads
                                     // them back as the horizontal and vertical speeds.
                                     PTZ_Kommando(befehl.ToString() + term_kamera.ToString() + "H" + term_joy_pan.ToString() + "V" + term_joy_tilt.ToString(), terminal);
@@ -430,7 +430,7 @@ namespace DALTEDOR {
                 {
                     // The first digit run after the letter is the camera number. Zero or no digits
                     // means the command does nothing.
-                    int kam_pos = ((Tuple<int, string>)Ergebnis_Pos(msg)).Item1;
+                    int kam_pos = Ergebnis_Pos(msg).Item1;
                     if (kam_pos > 0)
                     {
                         //--
@@ -516,13 +516,13 @@ namespace DALTEDOR {
                                     // Trims the message to start at H, so the V search and the
                                     // speed parse work on the tail only.
                                     msg = msg.Substring(z, msg.Length - z);
-                                    speedhor = ((Tuple<int, string>)Ergebnis_Pos(msg)).Item1;
+                                    speedhor = Ergebnis_Pos(msg).Item1;
 
                                     //--
                                     //-- vertikale speed finden 
                                     //--
                                     z = msg.IndexOf("V");
-                                    speedvert = ((Tuple<int, string>)Ergebnis_Pos(msg.Substring(z, msg.Length - z))).Item1;
+                                    speedvert = Ergebnis_Pos(msg.Substring(z, msg.Length - z)).Item1;
 
                                     int MaxSpeed = Global.@global.Instance.MaxSpeed;
 
@@ -595,16 +595,15 @@ namespace DALTEDOR {
         /// <summary>
         /// Returns the first run of digits as an int, with 0 if there are none. It also returns the
         /// text after that run plus one more character, which is skipped. Example: "T12H3" gives
-        /// (12, "H3")? No: count is 3 at the break, so the rest is "H3".
+        /// (12, "3").
         /// </summary>
         public static Tuple<int, string> Ergebnis_Pos(string eingabe)
         {
             string result = "";
             int count = 0;
-            string ausgabe = eingabe;
             bool match = false;
             int kam_pos = 0;
-            foreach (char element in ausgabe)
+            foreach (char element in eingabe)
             {
                 if ((element >= '0') && (element <= '9'))
                 {
