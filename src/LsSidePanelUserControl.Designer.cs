@@ -77,7 +77,7 @@ namespace DALTEDOR
             this.cbSUT.TabIndex = 5;
             this.cbSUT.Text = "SUT50";
             this.cbSUT.UseVisualStyleBackColor = true;
-            this.cbSUT.CheckedChanged += new System.EventHandler(this.checkBox2_CheckedChanged);
+            this.cbSUT.CheckedChanged += new System.EventHandler(this.cbSUT_CheckedChanged);
             // 
             // button1
             // 

@@ -105,7 +105,7 @@ namespace DALTEDOR
 
         }
 
-        private void checkBox2_CheckedChanged(object sender, EventArgs e)
+        private void cbSUT_CheckedChanged(object sender, EventArgs e)
         {
             m_pIniLs.Write("Enabled", Convert.ToString(cbSUT.Checked), "SUT");
         }

@@ -431,7 +431,7 @@ namespace DALTEDOR
                 Button button = (Button)sender;
                 if (m_mButton2number.ContainsKey(button))
                 {
-                    Int32 iButton = m_mButton2number[(Button)sender];
+                    Int32 iButton = m_mButton2number[button];
 
                     //reset to only number if tastennummer active
 
@@ -545,7 +545,7 @@ namespace DALTEDOR
                 }
 
 
-                foreach (KeyValuePair<string, VideoOS.Platform.Item> oLog in global.Instance.m_mEventList)
+                foreach (KeyValuePair<string, VideoOS.Platform.Item> oEvent in global.Instance.m_mEventList)
                 {
                     if (iButton <= this.m_lButtons.Count)
                     {
@@ -558,11 +558,11 @@ namespace DALTEDOR
 
                         m_mButtonList[iButton].Text = "E" + strNumBlock;
 
-                        m_mToolTipList[iButton].SetToolTip(m_mButtonList[iButton], "E " + oLog.Value.Name);
+                        m_mToolTipList[iButton].SetToolTip(m_mButtonList[iButton], "E " + oEvent.Value.Name);
 
                         if (m_pIniSut != null)
                         {
-                            m_pIniSut.Write(Convert.ToString(iButton), "E_" + oLog.Value.FQID.ObjectId.ToString() + "_" + oLog.Value.Name, "Buttons");
+                            m_pIniSut.Write(Convert.ToString(iButton), "E_" + oEvent.Value.FQID.ObjectId.ToString() + "_" + oEvent.Value.Name, "Buttons");
                         }
                     }
                     iButton++;
@@ -583,7 +583,7 @@ namespace DALTEDOR
                 Button button = (Button)sender;
                 if (m_mButton2number.ContainsKey(button))
                 {
-                    Int32 iButton = m_mButton2number[(Button)sender];
+                    Int32 iButton = m_mButton2number[button];
 
                     ItemPickerForm oForm = new ItemPickerForm();
 
@@ -637,7 +637,7 @@ namespace DALTEDOR
                 Button button = (Button)sender;
                 if (m_mButton2number.ContainsKey(button))
                 {
-                    Int32 iButton = m_mButton2number[(Button)sender];
+                    Int32 iButton = m_mButton2number[button];
 
                     ItemPickerForm oForm = new ItemPickerForm();
 
@@ -695,7 +695,7 @@ namespace DALTEDOR
                 Button button = (Button)sender;
                 if (m_mButton2number.ContainsKey(button))
                 {
-                    Int32 iButton = m_mButton2number[(Button)sender];
+                    Int32 iButton = m_mButton2number[button];
 
                     ItemPickerForm oForm = new ItemPickerForm();
 

@@ -75,7 +75,7 @@ namespace DALTEDOR.source.SUT
             this.pbPosition.TabIndex = 2;
             this.pbPosition.Text = "Positionen";
             this.pbPosition.UseVisualStyleBackColor = true;
-            this.pbPosition.Click += new System.EventHandler(this.button1_Click);
+            this.pbPosition.Click += new System.EventHandler(this.pbPosition_Click);
             // 
             // SutSidePanelUserControlAsk
             // 

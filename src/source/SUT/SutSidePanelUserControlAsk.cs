@@ -15,33 +15,29 @@ namespace DALTEDOR.source.SUT
         }
 
         /// <summary>
-        /// Each button passes a code to setSelect and closes: 1 cameras, 2 events, 3 positions, 0
-        /// clear.
+        /// Each button passes its e_SUTSELECT action to setSelect and closes.
         /// </summary>
         private void pbCameras_Click(object sender, EventArgs e)
         {
-            m_uc.setSelect(1);
+            m_uc.setSelect((int)e_SUTSELECT.CAMERA);
             Close();
         }
 
         private void pbEvents_Click(object sender, EventArgs e)
         {
-            m_uc.setSelect(2);
+            m_uc.setSelect((int)e_SUTSELECT.EVENT);
             Close();
         }
 
-        /// <summary>
-        /// Wired to the positions button.
-        /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void pbPosition_Click(object sender, EventArgs e)
         {
-            m_uc.setSelect(3);
+            m_uc.setSelect((int)e_SUTSELECT.POSITION);
             Close();
         }
 
         private void pbClear_Click(object sender, EventArgs e)
         {
-            m_uc.setSelect(0);
+            m_uc.setSelect((int)e_SUTSELECT.CLEAR);
             Close();
         }
     }
