@@ -25,7 +25,7 @@ namespace DALTEDOR
         private List<VideoOS.Platform.Client.WorkSpaceToolbarPlugin> _workSpaceToolbarPlugins = new List<VideoOS.Platform.Client.WorkSpaceToolbarPlugin>();
 		private List<VideoOS.Platform.Client.ViewLayout> _viewLayouts = new List<VideoOS.Platform.Client.ViewLayout>() { new DALTEDOR.Client.DALTEDORViewLayout() };
         private List<VideoOS.Platform.Admin.ToolsOptionsDialogPlugin> _toolsOptionsDialogPlugins = new List<VideoOS.Platform.Admin.ToolsOptionsDialogPlugin>();
-        private System.Windows.Forms.UserControl _treeNodeInofUserControl = null;
+        private System.Windows.Forms.UserControl _treeNodeInfoUserControl = null;
         public VideoOS.Platform.Client.ViewAndLayoutItem _viewAndLayoutItem = null;
 		static private Image _treeNodeImage = DALTEDOR.Properties.Resources.DummyItem;
 		static private Image _topTreeNodeImage = DALTEDOR.Properties.Resources.Server;
@@ -54,7 +54,7 @@ namespace DALTEDOR
         List<VideoOS.Platform.Item> m_mAllViewList = new List<VideoOS.Platform.Item>();
         static public VideoOS.Platform.Messaging.MessageCommunication _messageCommunication;
 
-        private object _obj1, _obj2, _obj3, _obj4, _obj5, _obj6;
+        private object _newEventFilter, _newAlarmFilter, _selectedViewItemFilter, _selectedViewFilter, _selectedCameraFilter, _configurationChangedFilter;
         //
         public LsTcpServer m_pLsTcpServer;
         public DragAndDrop m_pDragAndDrop;
@@ -102,14 +102,14 @@ namespace DALTEDOR
                 }
                 #region UnRegisterMsg
                 // Each registration object that RegisterCommunicationFilter returned in Init is
-                // handed back here. SelectedCameraChangedIndication (_obj5) is never registered in
-                // Init, so its call removes nothing.
-                _messageCommunication.UnRegisterCommunicationFilter(_obj6); // Server.ConfigurationChangedIndication  // External
-                _messageCommunication.UnRegisterCommunicationFilter(_obj1); // Server.NewEventIndication // External
-                _messageCommunication.UnRegisterCommunicationFilter(_obj2); // Server.NewAlarmIndication  // External
-                _messageCommunication.UnRegisterCommunicationFilter(_obj3); // SmartClient.SelectedViewItemChangedIndication // Internal
-                _messageCommunication.UnRegisterCommunicationFilter(_obj4); // SmartClient.SelectedViewChangedIndication // Internal
-                _messageCommunication.UnRegisterCommunicationFilter(_obj5); // SmartClient.SelectedCameraChangedIndication // Internal
+                // handed back here. SelectedCameraChangedIndication (_selectedCameraFilter) is never
+                // registered in Init, so its call removes nothing.
+                _messageCommunication.UnRegisterCommunicationFilter(_configurationChangedFilter); // Server.ConfigurationChangedIndication  // External
+                _messageCommunication.UnRegisterCommunicationFilter(_newEventFilter); // Server.NewEventIndication // External
+                _messageCommunication.UnRegisterCommunicationFilter(_newAlarmFilter); // Server.NewAlarmIndication  // External
+                _messageCommunication.UnRegisterCommunicationFilter(_selectedViewItemFilter); // SmartClient.SelectedViewItemChangedIndication // Internal
+                _messageCommunication.UnRegisterCommunicationFilter(_selectedViewFilter); // SmartClient.SelectedViewChangedIndication // Internal
+                _messageCommunication.UnRegisterCommunicationFilter(_selectedCameraFilter); // SmartClient.SelectedCameraChangedIndication // Internal
                 #endregion
                 System.Diagnostics.Trace.WriteLine("DALTEDORDefinition::shutdown() called.");
             }
@@ -152,11 +152,11 @@ namespace DALTEDOR
             // time.
             MessageCommunicationManager.Start(EnvironmentManager.Instance.MasterSite.ServerId);
             _messageCommunication = MessageCommunicationManager.Get(EnvironmentManager.Instance.MasterSite.ServerId);
-            _obj1 = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(NewEventIndicationMessageHandler), new CommunicationIdFilter("Server.NewEventIndication")); // External
-            _obj2 = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(NewAlarmMessageHandler), new CommunicationIdFilter("Server.NewAlarmIndication")); // External
-            _obj3 = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(SelectedViewItemChangedHandler), new CommunicationIdFilter("SmartClient.SelectedViewItemChangedIndication")); // Internal
-            _obj4 = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(SelectedViewChangedHandler), new CommunicationIdFilter("SmartClient.SelectedViewChangedIndication")); // Internal
-            _obj6 = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(ConfigurationChangedIndicationMessageHandler), new CommunicationIdFilter("Server.ConfigurationChangedIndication")); // External
+            _newEventFilter = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(NewEventIndicationMessageHandler), new CommunicationIdFilter("Server.NewEventIndication")); // External
+            _newAlarmFilter = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(NewAlarmMessageHandler), new CommunicationIdFilter("Server.NewAlarmIndication")); // External
+            _selectedViewItemFilter = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(SelectedViewItemChangedHandler), new CommunicationIdFilter("SmartClient.SelectedViewItemChangedIndication")); // Internal
+            _selectedViewFilter = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(SelectedViewChangedHandler), new CommunicationIdFilter("SmartClient.SelectedViewChangedIndication")); // Internal
+            _configurationChangedFilter = _messageCommunication.RegisterCommunicationFilter(new MessageReceiver(ConfigurationChangedIndicationMessageHandler), new CommunicationIdFilter("Server.ConfigurationChangedIndication")); // External
             #endregion
             // The view-to-camera map is emptied on every Init, including repeat calls that return
             // at the b_init_ok check.
@@ -288,19 +288,19 @@ namespace DALTEDOR
             }
             addToLog("Drag & Drop enabled");
             m_pDragAndDrop = new DragAndDrop(this);
-            bool b_Playback = false;
+            bool b_SutEnabled = false;
             if (m_pIniDaltedor != null)
             {
                 if (m_pIniDaltedor.KeyExists("Enabled", "SUT"))
                 {
-                    b_Playback = Convert.ToBoolean(m_pIniDaltedor.Read("Enabled", "SUT"));
+                    b_SutEnabled = Convert.ToBoolean(m_pIniDaltedor.Read("Enabled", "SUT"));
                 }
                 else
                 {
-                    m_pIniDaltedor.Write("Enabled", b_Playback.ToString(), "SUT");
+                    m_pIniDaltedor.Write("Enabled", b_SutEnabled.ToString(), "SUT");
                 }
             }
-            if (b_Playback)
+            if (b_SutEnabled)
             {
                 addToLog("SUT enabled");
                 m_pSutController = new SutController(this);
@@ -322,7 +322,7 @@ namespace DALTEDOR
             // added.
             if (EnvironmentManager.Instance.EnvironmentType == EnvironmentType.SmartClient)
             {
-                if (b_Playback)
+                if (b_SutEnabled)
                 {
                     _sidePanelPlugins.Add(new SutSidePanelPlugin());
                 }
@@ -428,7 +428,7 @@ namespace DALTEDOR
                     pIni.Write("OK", "true", "Cameras");
                     foreach (KeyValuePair<string, Item> kv1 in DALTEDOR.Global.global.Instance.m_mCameraList)
                     {
-                        pIni.Write(i.ToString(), kv1.Key.ToString() + "_" + kv1.Value.Name, "Cameras");
+                        pIni.Write(i.ToString(), kv1.Key + "_" + kv1.Value.Name, "Cameras");
                         i++;
                     }
                 }
@@ -518,7 +518,7 @@ namespace DALTEDOR
                                 }
                                 if (sCam == sKeyCamera)
                                 {
-                                    pPreset.Write(t.ToString(), kv1.Value.Name.ToString() + "_" + kv1.Key.ToString(), "Kamera" + i.ToString());
+                                    pPreset.Write(t.ToString(), kv1.Value.Name.ToString() + "_" + kv1.Key, "Kamera" + i.ToString());
                                     t++;
                                 }
                             }
@@ -577,7 +577,7 @@ namespace DALTEDOR
         // GenerateUserControl is a method that should return a System.Windows.Forms.UserControl wrapping the user control for the configuration tree item.
         override public System.Windows.Forms.UserControl GenerateUserControl()
         {
-            return _treeNodeInofUserControl = new DALTEDOR.Admin.HelpPage();
+            return _treeNodeInfoUserControl = new DALTEDOR.Admin.HelpPage();
         }
 
         // UserControlFillEntirePanel determines if the user control uses the windows default border and back ground colors.

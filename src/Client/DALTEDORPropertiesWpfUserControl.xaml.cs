@@ -19,7 +19,7 @@ namespace DALTEDOR.Client
 		public override void Init()
 		{
 			if (_viewItemManager.ConfigItems != null)
-				FillContent(_viewItemManager.ConfigItems, _viewItemManager.SomeId);
+				FillContent(_viewItemManager.ConfigItems, _viewItemManager.SelectedId);
 		}
 
 		public override void Close()
@@ -29,7 +29,7 @@ namespace DALTEDOR.Client
 
 		/// <summary>
 		/// Rebuilds the combo box from config. Selection is set only when an item's ObjectId equals
-		/// selectedId, and setting SelectedItem raises SelectionChanged, which writes SomeId back
+		/// selectedId, and setting SelectedItem raises SelectionChanged, which writes SelectedId back
 		/// and saves.
 		/// </summary>
 		internal void FillContent(List<VideoOS.Platform.Item> config, Guid selectedId)
@@ -52,7 +52,7 @@ namespace DALTEDOR.Client
 
 		private void comboBoxID_SelectionChanged(object sender, SelectionChangedEventArgs e)
 		{
-			_viewItemManager.SomeId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
+			_viewItemManager.SelectedId = ((ComboBoxNode)comboBoxID.SelectedItem).Item.FQID.ObjectId;
 		}
 	}
 

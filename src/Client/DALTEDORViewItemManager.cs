@@ -8,8 +8,8 @@ namespace DALTEDOR.Client
 {
 	public class DALTEDORViewItemManager : ViewItemManager
 	{
-		private Guid _someid;
-		private string _someName;
+		private Guid _selectedId;
+		private string _selectedName;
 		private List<VideoOS.Platform.Item> _configItems;
 
 		public DALTEDORViewItemManager()
@@ -18,7 +18,7 @@ namespace DALTEDOR.Client
 		}
 
 		/// <summary>
-		/// Restores the saved selection only after the config items are loaded, so SomeId can
+		/// Restores the saved selection only after the config items are loaded, so SelectedId can
 		/// resolve a name. new Guid throws FormatException on a stored value that is not a GUID.
 		/// </summary>
 		public override void PropertiesLoaded()
@@ -27,7 +27,7 @@ namespace DALTEDOR.Client
 			_configItems = Configuration.Instance.GetItemConfigurations(DALTEDORDefinition.DALTEDORPluginId, null, DALTEDORDefinition.DALTEDORKind);
 			if (saveGuid != null && _configItems != null)
 			{
-				SomeId = new Guid(saveGuid);
+				SelectedId = new Guid(saveGuid);
 			}
 		}
 
@@ -49,25 +49,25 @@ namespace DALTEDOR.Client
 			}
 		}
 
-		public Guid SomeId
+		public Guid SelectedId
 		{
 			get
 			{
-				return _someid;
+				return _selectedId;
 			}
-			// Each set writes the property and saves it. SomeName changes only when a config
+			// Each set writes the property and saves it. SelectedName changes only when a config
 			// item's ObjectId matches; otherwise the previous name is kept.
 			set
 			{
-				_someid = value;
-				SetProperty("SelectedGUID", _someid.ToString());
+				_selectedId = value;
+				SetProperty("SelectedGUID", _selectedId.ToString());
 				if (_configItems != null)
 				{
 					foreach (VideoOS.Platform.Item item in _configItems)
 					{
-						if (item.FQID.ObjectId == _someid)
+						if (item.FQID.ObjectId == _selectedId)
 						{
-							SomeName = item.Name;
+							SelectedName = item.Name;
 						}
 					}
 				}
@@ -75,15 +75,15 @@ namespace DALTEDOR.Client
 			}
 		}
 
-		public string SomeName
+		public string SelectedName
 		{
 			get
 			{
-				return _someName;
+				return _selectedName;
 			}
 			set
 			{
-				_someName = value;
+				_selectedName = value;
 			}
 		}
 	}

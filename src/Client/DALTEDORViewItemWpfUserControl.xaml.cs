@@ -18,7 +18,7 @@ namespace DALTEDOR.Client
 
 		public override void Init()
 		{
-			textBlockName.Text = _viewItemManager.SomeName;
+			textBlockName.Text = _viewItemManager.SelectedName;
 		}
 
 		public override void Close()
